@@ -1,0 +1,32 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using LanvaTix.Models;
+using LanvaTix.ViewModels;
+using LanvaTix.Helpers;
+using LanvaTix.Services;
+using LanvaTix.CustomControls;
+using Plugin.CurrentActivity;
+using Newtonsoft.Json;
+using Plugin.SimpleAudioPlayer;
+
+namespace LanvaTix
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class EditOrderPage : ContentPage
+    {
+        /// <summary>
+        /// Builds the order-line edit page from its compiled XAML.
+        /// </summary>
+        public EditOrderPage ()
+		{
+            // Exceptions from InitializeComponent are caught, so construction still returns a page
+            // even when not all XAML controls were created.
+            try {
+                InitializeComponent();
+            } catch(Exception ex) {
+                string err = ex.Message;
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace LanvaTix
+{
+    public partial class RecvOrderPage : ContentPage
+    {
+    }
+}
