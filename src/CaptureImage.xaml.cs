@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.CommunityToolkit.ObjectModel;
 using System.Drawing;
-using LanvaTix.Helpers;
 using LanvaTix.Models;
 
 namespace LanvaTix

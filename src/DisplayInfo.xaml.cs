@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 
 using LanvaTix.ViewModels;
 using LanvaTix.Models;
-using LanvaTix.Services;
 
 using Xamarin.Forms;
 

@@ -14,7 +14,6 @@ using Xamarin.Forms.Internals;
 
 namespace LanvaTix
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditItemMain2 : ContentPage
     {
         /// <summary>

@@ -13,14 +13,6 @@ namespace LanvaTix
         private ViewModelEditInv viewModel;
         private bool isUIinitialized = false;
 
-        /// <summary>
-        /// Parameterless constructor leaves viewModel null and skips InitializeComponent; every
-        /// handler below assumes the view-model constructor was used.
-        /// </summary>
-        public EditItemMain2()
-        {
-        }
-
         public EditItemMain2(ViewModelEditInv vmEdit)
         {
             InitializeComponent();

@@ -6,21 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace LanvaTix
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditOrderPage : ContentPage
     {
-        public EditOrderPage()
-        {
-            InitializeComponent();
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            // Forces the item list to re-measure each time the page is shown.
-            ItemCollectionView.InvalidateMeasure();
-        }
-
         protected override bool OnBackButtonPressed()
         {
             // The save runs on a background thread and is not awaited, so navigation back proceeds
@@ -28,8 +15,8 @@ namespace LanvaTix
             Task.Run(async () =>
             {
                 //This method of backing out requires the update of the database
-                if (App.SchedulerViewModel.OrderMaintenanceViewModel != null)
-                    await App.SchedulerViewModel.OrderMaintenanceViewModel.UpdateOrderTable();
+                if (viewModel != null)
+                    await viewModel.SaveAllChanges();
             });
 
             // Returning false lets the default back navigation pop the page.

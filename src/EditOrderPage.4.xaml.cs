@@ -5,10 +5,9 @@ using Xamarin.Forms.Xaml;
 
 namespace LanvaTix
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditOrderPage : ContentPage
     {
-        LanvaTixDatabaseController DatabaseController = new LanvaTixDatabaseController();
+        LanvaTix.Data.DataLayer DatabaseController => viewModel?.DataSource;
 
         /// <summary>
         /// Builds one order row with no shared state, so it can be called once per displayed item.

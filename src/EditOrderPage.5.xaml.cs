@@ -3,16 +3,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using LanvaTix.Models;
 using LanvaTix.ViewModels;
-using LanvaTix.Helpers;
-using LanvaTix.Services;
-using LanvaTix.CustomControls;
 using Plugin.CurrentActivity;
 using Newtonsoft.Json;
 using Plugin.SimpleAudioPlayer;
 
 namespace LanvaTix
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditOrderPage : ContentPage
     {
         /// <summary>

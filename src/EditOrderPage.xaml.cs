@@ -28,6 +28,7 @@ namespace LanvaTix
         public EditOrderPage(ViewModelEditOrder vmEditOrder, INavigation nav)
         {
             InitializeComponent();
+            ItemCollectionView.ItemTemplate = new DataTemplate(CreateOrderItem);
 
             try
             {
@@ -197,7 +198,7 @@ namespace LanvaTix
                 // The date is shown in a form such as "Mar 05, 2024".
                 await DisplayAlert("Paste Buyguide", "Buy Guide Version: " + viewModel.BuyGuideVersion.ToString() +
                     "    Date: " + viewModel.BuyGuideCreation.ToString("MMM dd, yyyy")
-                    + Environment.NewLine + viewModel.SelectedOrderSummary.VenName
+                    + Environment.NewLine + viewModel.SelectedOrderSummary.VendorName
                     , "OK");
  
             }
@@ -452,19 +453,6 @@ namespace LanvaTix
         }
         
        
-        async void OnSortButtonClicked(object sender, EventArgs e)
-        {
-            try
-            {
-                viewModel.SortAndDisplayOrders( await viewModel.SortOrders());
-
-            }
-            catch (Exception ex)
-            {
-                HandleError(ex.Message);
-            }
-            return;
-        }
         async void OnManualEntryClicked(object sender, EventArgs e)
         {
             try

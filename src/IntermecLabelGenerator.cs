@@ -67,6 +67,33 @@ public class IntermecLabelGenerator
     }
 
     /// <summary>
+    /// Fills the fields of the layout from GetIPLLayout in the order it adds them, each value ended
+    /// by a carriage return. Only one of the two barcode fields gets data: the UPC when the
+    /// barcode is one, else the Code 128 of the item barcode.
+    /// </summary>
+    public string GetIPLLabelFromItem(InventoryItemPlus item, string barcodeData, string partHumanRead, bool barcodeDataIsUPC)
+    {
+        List<string> fieldValues = new()
+        {
+            item.Description1,
+            item.Description2,
+            item.Price.ToString(priceFormat),
+            item.Unit,
+            item.ItemNumber,
+            barcodeDataIsUPC ? "" : Code128(barcodeData),
+            barcodeDataIsUPC ? barcodeData : "",
+            partHumanRead
+        };
+
+        string returnString;
+        returnString = "<STX><ESC>E4<ETX>";  //select the format the layout created
+        returnString += "<STX><CAN><ETX>";   //clear the field data of the last label
+        returnString += "<STX>" + string.Join("<CR>", fieldValues) + "<CR><ETB><ETX>";  //fill the fields and print
+
+        return returnString;
+    }
+
+    /// <summary>
     /// Wraps the text for a barcode font with a start character, a weighted modulo-103 check
     /// character and a stop character. Example: for "A", the value is 33, 104 + 33 = 137, 137 % 103
     /// = 34, so the check character is 'B'.

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace LanvaTix
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PalmItemBrowse : ContentPage
     {
         /// <summary>

@@ -7,6 +7,8 @@ namespace LanvaTix
 {
     public partial class PalmItemBrowse : ContentPage
     {
+        CollectionView PalmItemListView;
+
         /// <summary>
         /// Templates cast app resource FontSizeSmall to double; it must exist as one.
         /// </summary>

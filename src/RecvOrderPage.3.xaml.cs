@@ -1,5 +1,4 @@
 using LanvaTix.Models;
-using LanvaTix.Utils;
 using LanvaTix.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -22,6 +22,7 @@ namespace LanvaTix
         public RecvOrderPage(ViewModelReceive vmRecv, INavigation nav)
         {
             InitializeComponent();
+            PalmItemCollectionView.ItemTemplate = new DataTemplate(new ItemTemplateLoader().LoadDataTemplate);
             navigation = nav;
             viewModel = vmRecv;
             viewModel.ScrollTo += ScrollToItem;

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 
 using LanvaTix.Data;
-using LanvaTix.Models.Data;
 using LanvaTix.ViewModels;
 
 namespace LanvaTix

@@ -1,5 +1,4 @@
 using LanvaTix.Models;
-using LanvaTix.Pages;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -179,7 +179,7 @@ namespace LanvaTix.Data
                         if (SettingValue("IsTablet").Equals("Yes", StringComparison.OrdinalIgnoreCase) | SettingValue("IsTablet").Equals("True", StringComparison.OrdinalIgnoreCase)) return false;
                         break;
                 }
-                DisplayInfo info = DeviceDisplay.MainDisplayInfo;
+                Xamarin.Essentials.DisplayInfo info = DeviceDisplay.MainDisplayInfo;
                 return info.Width == 1280 & info.Height <= 800;
             }
         }
@@ -199,7 +199,7 @@ namespace LanvaTix.Data
                     case "auto":
                     case "detect":
                     default:
-                        DisplayInfo info = DeviceDisplay.MainDisplayInfo;
+                        Xamarin.Essentials.DisplayInfo info = DeviceDisplay.MainDisplayInfo;
                         return info.Width >= SettingValueInt("TabletWidth") & info.Height >= SettingValueInt("TabletHeight");
                 }
             }
@@ -766,7 +766,7 @@ namespace LanvaTix.Data
         // Needed for receive
         public bool ReceiveAssume0 { get { return netDb.SettingValueBool("ReceiveAssume0"); } set { netDb.UpdateSettingBool("ReceiveAssume0", value); } }
         // For quick receive
-        public bool ReceiveAssume1 { get { return netDb.SettingValueBool("ReceiveAssume0"); } set { netDb.UpdateSettingBool("ReceiveAssume0", value); } }
+        public bool ReceiveAssume1 { get { return netDb.SettingValueBool("ReceiveAssume1"); } set { netDb.UpdateSettingBool("ReceiveAssume1", value); } }
         // For manual receive
         public bool ReceiveRescanAdd1 { get { return netDb.SettingValueBool("ReceiveAdd1SecondScan"); } set { netDb.UpdateSettingBool("ReceiveAdd1SecondScan", value); } }
 
@@ -900,7 +900,7 @@ namespace LanvaTix.Data
             var pricerWebData = new PricerWebData(settings);
 
             return new PricerManager
-                (dataLayer: this,
+                (datasource: this,
                 itemRepo: new PricerGenericRepo<Item>(pricerWebData),
                 labelRepo: new PricerGenericRepo<LanvaTix.Models.Pricer.Label>(pricerWebData),
                 linkRepo: new PricerGenericRepo<Link>(pricerWebData),

@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Dynamic;
 using System.Threading.Tasks;
-using LanvaTix.Helpers;
 using Newtonsoft.Json;
 
 namespace LanvaTix.Data

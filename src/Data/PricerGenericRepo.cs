@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LanvaTix.Models;
-using LanvaTix.Helpers;
 using System.Threading.Tasks;
 using System.Resources;
 using System.Runtime.CompilerServices;
@@ -86,7 +85,7 @@ namespace LanvaTix.Data
                 // The exception names id as the parameter although the check is on addObject.
                 throw new ArgumentException($"'{nameof(addObject)}' cannot be null.", nameof(id));
             }
-            var httpResult = await webData.AddUpdateObject(addObject, id, projection: "");
+            var httpResult = await webData.AddUpdateObject(addObject, id, addEndPoint: "");
             return httpResult;
         }
 

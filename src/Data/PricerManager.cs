@@ -7,7 +7,6 @@ using static Xamarin.Essentials.Permissions;
 using System.Threading.Tasks;
 using System.Timers;
 using Xamarin.CommunityToolkit.Effects;
-using LanvaTix.Helpers;
 using Plugin.CurrentActivity;
 using System.Net.Http;
 using System.Linq;

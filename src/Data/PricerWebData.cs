@@ -1,9 +1,9 @@
 using Newtonsoft.Json;
 using System.Net;
 using System.Text;
-using Models = LanvaTix.Models.Pricer;
 namespace LanvaTix.Data
 {
+    using Models = LanvaTix.Models.Pricer;
     /// <summary>
     /// Client for the pricing server's REST API. Resource URLs are built as URL + lower-cased type
     /// name + "s", so a type named Item maps to "items".

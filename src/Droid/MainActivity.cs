@@ -100,7 +100,7 @@ namespace LanvaTix.Droid
         {
         }
     }
-    public class myBroadcastReceiver : Android.Content.BroadcastReceiver, LanvaTix.Droid.IBroadcastReceiver
+    public class myBroadcastReceiver : Android.Content.BroadcastReceiver, LanvaTix.IBroadcastReceiver
     {
         public myBroadcastReceiver() { }
         public event EventHandler<ScanEventArgs> NewBarcode;

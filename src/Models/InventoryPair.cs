@@ -54,7 +54,7 @@ namespace LanvaTix.Models
                 // With a null original the current item is null too, and the change properties
                 // would then throw on access.
                 if (value != null)
-                    _current = _original.DeepClone<InventoryItemPlus>();
+                    _current = LanvaTix.Data.DataFormatHelper.DeepClone(_original);
                 else
                     _current = null;
             }

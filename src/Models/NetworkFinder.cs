@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using LanvaTix.Common;
 using LanvaTix.Data;
 using Xamarin.Essentials;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Serialization;
-using LanvaTix.ExtensionMethods;
 using LanvaTix.Models;
 using LanvaTix.ViewModels;
 

@@ -4,7 +4,6 @@ namespace LanvaTix.Models
 {
     using System.Collections.Generic;
 
-    using LanvaTix.Services;
     using LanvaTix.ViewModels;
 
     using SQLite;

@@ -24,6 +24,10 @@ namespace LanvaTix.ViewModels
         public int LotSize { get; set; }
         public bool Leave4000Mode;
 
+        public ViewModelBuyGuide(Data.DataLayer repo, INavigation nav) : base(repo, nav)
+        {
+        }
+
         /// <summary>
         /// Hides the base UpdateLocalUI, so a call made through a base-typed reference does not
         /// reach this version. Returns false instead of throwing when the count query fails.

@@ -1,4 +1,3 @@
-using LanvaTix.Services;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using Xamarin.Forms;

@@ -1489,6 +1489,10 @@ namespace LanvaTix.ViewModels
             get { return !this._showBGLDeets; }
         }
 
+        public int BuyGuideVersion { get; set; }
+        public DateTime BuyGuideCreation { get; set; }
+        public bool NewEntry { get; set; }
+
         public string SortButtonText
         {
             get
@@ -1561,7 +1565,7 @@ namespace LanvaTix.ViewModels
                 .ToList();
         }
 
-        public bool SortAndDisplayOrders(IEnumerable<Order> orders, Order selectOrder)
+        public bool SortAndDisplayOrders(IEnumerable<Order> orders, Order selectOrder = null)
         {
             try
             {

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using LanvaTix.Data;
-using LanvaTix.Interfaces;
 using LanvaTix.Models;
 using SQLite;
 using Newtonsoft.Json;

@@ -7,9 +7,7 @@ using Honeywell.AIDC.CrossPlatform;
 using Xamarin.Forms;
 
 using LanvaTix.Data;
-using LanvaTix.CustomControls;
 using LanvaTix.Models;
-using LanvaTix.Device;
 using Plugin.SimpleAudioPlayer;
 using Xamarin.Essentials;
 

@@ -6,7 +6,6 @@ using LanvaTix.Models;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using static LanvaTix.ViewModels.ViewModelRoomUpdate;
 
 namespace LanvaTix.ViewModels
 {

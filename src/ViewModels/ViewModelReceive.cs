@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using LanvaTix.Models;
-using LanvaTix.Models.SqlModels;
 using LanvaTix.Data;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace LanvaTix.Views
 {
-	[XamlCompilation (XamlCompilationOptions.Compile)]
 	public partial class StartPageInventory : ContentPage {
 
 		static DataTemplate CreateLineTemplate ()

@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace LanvaTix
-{
-    public partial class RecvOrderPage : ContentPage
-    {
-    }
-}

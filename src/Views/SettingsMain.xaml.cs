@@ -1,0 +1,114 @@
+using LanvaTix.ViewModels;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace LanvaTix.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class SettingsMain : ContentPage
+    {
+        private ViewModelSettings viewModel;
+
+        public SettingsMain(ViewModelSettings vm)
+        {
+            InitializeComponent();
+            viewModel = vm;
+            BindingContext = vm;
+            NavigationPage.SetHasNavigationBar(this, false);
+        }
+
+        private async void OnbuttonSettingsClicked(object sender, EventArgs e)
+        {
+            try
+            {
+                await Open(new Settings(viewModel.DataSource, Navigation));
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error:", ex.Message, "OK");
+            }
+        }
+
+        private async void OnbuttonLanvaTixSettingsClicked(object sender, EventArgs e)
+        {
+            try
+            {
+                await Open(new LanvaTixSettings(viewModel, Navigation));
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error:", ex.Message, "OK");
+            }
+        }
+
+        private async void OnbuttonPrinterSettingsClicked(object sender, EventArgs e)
+        {
+            try
+            {
+                await Open(new PrinterSettings(viewModel, Navigation));
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error:", ex.Message, "OK");
+            }
+        }
+
+        private async void OnbuttonUtilitiesClicked(object sender, EventArgs e)
+        {
+            try
+            {
+                await Open(new Utilities(viewModel.DataSource, Navigation));
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error:", ex.Message, "OK");
+            }
+        }
+
+        private async void OnbuttonBuyGuideClicked(object sender, EventArgs e)
+        {
+            try
+            {
+                // BuyGuideLineBrowse always closes with PopAsync on the navigation it is given, so
+                // it is always pushed, never shown modally.
+                var vmBuyGuide = new ViewModelBuyGuide(viewModel.DataSource, Navigation);
+                await Navigation.PushAsync(new BuyGuideLineBrowse(vmBuyGuide, Navigation));
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error:", ex.Message, "OK");
+            }
+        }
+
+        private async void OnbuttonCloseClicked(object sender, EventArgs e)
+        {
+            try
+            {
+                // Closing must match how the page was shown: modal from the price checker, pushed
+                // from the inventory start page.
+                if (viewModel.DataSource.IsModal(this))
+                    await Navigation.PopModalAsync();
+                else
+                    await Navigation.PopAsync();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error:", ex.Message, "OK");
+            }
+        }
+
+        /// <summary>
+        /// Shows a settings page the same way this page was shown, so the page's own close
+        /// (PopModalAsync when it is modal, PopAsync otherwise) pops the matching stack.
+        /// </summary>
+        private async Task Open(Page page)
+        {
+            if (viewModel.DataSource.IsModal(this))
+                await Navigation.PushModalAsync(page);
+            else
+                await Navigation.PushAsync(page);
+        }
+    }
+}
