@@ -314,7 +314,7 @@ namespace LanvaTix
 					new Setting("FeedBack", "Speech:Enable", "False"),
 					new Setting("FeedBack", "SpeechVolume", "100"),
 					new Setting("FeedBack", "SpeechPitch", "50"),
-					new Setting("FeedBack", "SpeechLanguage", "US"),
+					new Setting("FeedBack", "SpeechLanguage", "EN;United States"),
 					new Setting("FeedBack", "SpeechFirstScan:Enable", "True"),
 					new Setting("FeedBack", "SpeechEdit:Enable", "True"),
 					new Setting("FeedBack", "SpeechSKU:Enable", "True"),

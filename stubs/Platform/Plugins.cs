@@ -1,6 +1,8 @@
 // Stand-in for Plugin.CurrentActivity and Plugin.SimpleAudioPlayer (Android-only plugins): the
 // current activity is the one last initialised; a played sound is reported to StandIns.Phone.
+using System;
 using System.IO;
+using System.Text;
 using Android.App;
 using Android.OS;
 using StandIns;
@@ -29,15 +31,25 @@ namespace Plugin.SimpleAudioPlayer
 
         sealed class Player : ISimpleAudioPlayer
         {
-            long length = -1;
+            string loaded;
 
             public bool Load(Stream audioStream)
             {
-                length = audioStream?.Length ?? -1;
+                loaded = audioStream == null ? null : Title(audioStream);
                 return audioStream != null;
             }
 
-            public void Play() => Phone.Say("sound", length < 0 ? "(nothing loaded)" : $"{length} bytes");
+            public void Play() => Phone.Say("sound", loaded ?? "(nothing loaded)");
+
+            /// <summary>The sound's title from its RIFF INFO "INAM" chunk, else its size.</summary>
+            static string Title(Stream stream)
+            {
+                var bytes = new byte[stream.Length];
+                stream.ReadExactly(bytes);
+                int i = bytes.AsSpan().IndexOf("INAM"u8);
+                if (i < 0) return bytes.Length + " bytes";
+                return Encoding.ASCII.GetString(bytes, i + 8, BitConverter.ToInt32(bytes, i + 4)).TrimEnd('\0');
+            }
         }
     }
 }
