@@ -140,7 +140,7 @@ public partial class DisplayInfo : ContentPage
         await CloseForm();
     }
     /// <summary>
-    /// A modal page is popped from the modal stack first, and then PopAsync runs in every case.
+    /// A modal page is popped from the modal stack, any other from the navigation stack.
     /// </summary>
     async Task CloseForm()
     {
@@ -148,7 +148,8 @@ public partial class DisplayInfo : ContentPage
         {
             await navigation.PopModalAsync();
         }
-        await navigation.PopAsync();
+        else
+            await navigation.PopAsync();
     }
     /// <summary>
     /// A NavigationPage on the modal stack wraps the page, so its CurrentPage is compared instead

@@ -475,7 +475,9 @@ namespace LanvaTix.Data
 
         public void ChangeKioskMode(bool on)
         {
-            LogDataLayerMessage("ChangeKiosk error:ChangeKioskMode not implemented");
+            // Throws when the device has no Enterprise Home Screen file; the command handler logs it.
+            new ZebraEnterpriseHomeScreenFileModder().KioskModeIsEnabled = on;
+            LogDataLayerMessage("Kiosk mode changed to " + (on ? "On" : "Off"));
         }
 
         public bool UpdateServerURL(string url)
