@@ -78,8 +78,11 @@ namespace StandIns
         public static Application App { get; private set; }
         static readonly PhoneNavigation modals = new PhoneNavigation();
         static readonly PropertyInfo platformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        /// <summary>The open alert, action sheet or prompt, answered by the phone.</summary>
-        public static object Dialog { get; set; }
+        static readonly List<object> dialogs = new List<object>();
+        /// <summary>The open alert, action sheet or prompt on top (the last one opened), answered by the phone.</summary>
+        public static object Dialog { get { lock (dialogs) return dialogs.LastOrDefault(); } }
+        /// <summary>Closes the dialog once the phone has answered it; the one opened before it shows again.</summary>
+        public static void CloseDialog(object dialog) { lock (dialogs) dialogs.Remove(dialog); Changed?.Invoke(); }
         public static event Action Changed;
 
         public static void Init()
@@ -87,16 +90,23 @@ namespace StandIns
             Device.PlatformServices = new PhonePlatformServices();
             Device.Info = new PhoneDeviceInfo();
             DependencyService.Register<ISystemResourcesProvider, PhoneResources>();
+            // Init runs again when the phone launches the activity again: one subscription each.
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(modals, "Xamarin.SendAlert");
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(modals, "Xamarin.ShowActionSheet");
+            MessagingCenter.Unsubscribe<Page, PromptArguments>(modals, "Xamarin.SendPrompt");
             MessagingCenter.Subscribe<Page, AlertArguments>(modals, "Xamarin.SendAlert", (p, a) => Open(a));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(modals, "Xamarin.ShowActionSheet", (p, a) => Open(a));
             MessagingCenter.Subscribe<Page, PromptArguments>(modals, "Xamarin.SendPrompt", (p, a) => Open(a));
         }
 
-        static void Open(object dialog) { Dialog = dialog; Changed?.Invoke(); }
+        static void Open(object dialog) { lock (dialogs) dialogs.Add(dialog); Changed?.Invoke(); }
 
         public static void Load(Application app)
         {
             App = app;
+            // A new app (the activity launched again) starts with no modal pages and no dialogs.
+            modals.Clear();
+            lock (dialogs) dialogs.Clear();
             var proxy = (NavigationProxy)typeof(Application).GetProperty("NavigationProxy", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(app);
             proxy.Inner = modals;
             Show(app.MainPage);
@@ -152,6 +162,7 @@ namespace StandIns
         {
             readonly List<Page> stack = new List<Page>();
             public IReadOnlyList<Page> ModalStack => stack;
+            public void Clear() => stack.Clear();
             public IReadOnlyList<Page> NavigationStack => Array.Empty<Page>();
 
             public Task PushModalAsync(Page modal) => PushModalAsync(modal, true);
