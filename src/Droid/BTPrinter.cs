@@ -5,6 +5,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(LanvaTix.Droid.BTPrinter))]
 
 namespace LanvaTix.Droid
 {

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(LanvaTix.Droid.MediaService))]
 namespace LanvaTix.Droid
 {
     public class MediaService : IMediaService

@@ -136,7 +136,7 @@ namespace LanvaTix.Models
                     throw new Exception(string.Format("Cannot ping IP {0}.{1}. Last element is > 255.", ip, _currentAddress));
                 }
 
-                PingReply pingx = await pingSender.SendPingAsync(string.Format("{0}.{1}", ip, _currentAddress), timeoutms, buffer, new PingOptions(64, true));
+                pingSender.SendAsync(string.Format("{0}.{1}", ip, _currentAddress), timeoutms, buffer, new PingOptions(64, true), null);
 
 
 

@@ -240,6 +240,7 @@ namespace LanvaTix.ViewModels
 
                 OnPropertyChanged("ServerHasNotBeenValidated");
                 OnPropertyChanged("HostURLEqualsSetup");
+                OnPropertyChanged("ServerNeedFirstTimeSetup");
                 OnPropertyChanged("ShowButtons");
                 OnPropertyChanged("NetworkIsValid");
                 OnPropertyChanged("NetworkIsNotAvailable");
@@ -331,11 +332,11 @@ namespace LanvaTix.ViewModels
         {
             if (SearchingForServer)
             {
-                modelStatus = "Already Searching for the Server";
+                ModelStatus = "Already Searching for the Server";
                 return false;
             }
 
-            modelStatus = "Searching for the Server";
+            ModelStatus = "Searching for the Server";
             SearchingForServer = true;
             bool status = await dataSource.StartServerIPSearch(5000);
             return status;
@@ -351,11 +352,11 @@ namespace LanvaTix.ViewModels
                 SearchingForServer = false;
                 if (address != null && address != string.Empty)
                 {
-                    modelStatus = "Server address is now " + address;
+                    ModelStatus = "Server address is now " + address;
                 }
                 else
                 {
-                    modelStatus = "Could not find the server";
+                    ModelStatus = "Could not find the server";
                 }
             }
             catch (Exception e)

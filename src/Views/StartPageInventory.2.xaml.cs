@@ -127,6 +127,7 @@ namespace LanvaTix.Views {
                     TextColor = Color.Black,
                     VerticalOptions = LayoutOptions.Start
                 };
+                addressLabel.SetBinding(Label.TextProperty, ".");
                 return addressLabel;
             });
             BindableLayout.SetItemTemplate(addressLayout, addressTemplate);
