@@ -148,6 +148,8 @@ namespace LanvaTix.ViewModels
         /// </summary>
         public async void ServerBarcodeScanned(string ip)
         {
+            OnPropertyChanged("HostURL");
+            OnPropertyChanged("ServerNeedFirstTimeSetup");
             if (!dataSource.NetworkIsAvailable) return;
             if (HostURLEqualsSetup) return;
             if (HostURLWrongSubnet)
@@ -240,6 +242,7 @@ namespace LanvaTix.ViewModels
 
                 OnPropertyChanged("ServerHasNotBeenValidated");
                 OnPropertyChanged("HostURLEqualsSetup");
+                OnPropertyChanged("HostURL");
                 OnPropertyChanged("ServerNeedFirstTimeSetup");
                 OnPropertyChanged("ShowButtons");
                 OnPropertyChanged("NetworkIsValid");
