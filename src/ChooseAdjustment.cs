@@ -59,11 +59,11 @@ namespace LanvaTix {
 
         private async void OnCancelButtonClicked(object sender, EventArgs e)
         {
-            // With the selection cleared, ClosePage skips both the record update and the save.
+            // With the selection cleared nothing is recorded or saved; the popup just closes.
             _vmEdit.AlwaysUseAdjustmentReason = null;
             _vmEdit.SelectedAdjustmentReason = null;
 
-            await ClosePage();
+            await Navigation.PopModalAsync();
 
         }
 

@@ -25,15 +25,18 @@ namespace StandIns
         readonly HashSet<object> cameras = new HashSet<object>(ReferenceEqualityComparer.Instance);
 
         /// <summary>
-        /// On Linux Environment.GetFolderPath(LocalApplicationData) is "" while the folder does not
-        /// exist, and the app keeps its database and settings there.
+        /// On Linux Environment.GetFolderPath(LocalApplicationData) and (MyDocuments) are "" while
+        /// the folder does not exist, and the app keeps its settings and its SQLite database there.
         /// </summary>
         public static void EnsureDataFolder()
         {
+            string home = Environment.GetEnvironmentVariable("HOME") ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             string dir = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
             if (string.IsNullOrEmpty(dir))
-                dir = Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
+                dir = Path.Combine(home, ".local", "share");
             Directory.CreateDirectory(dir);
+            if (Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) == "")
+                Directory.CreateDirectory(Path.Combine(home, "Documents"));
         }
 
         /// <summary>Launches the app's own MainActivity (OnCreate, OnResume) on the UI thread and waits until it settles.</summary>
