@@ -25,8 +25,10 @@ namespace StandIns
         readonly HashSet<object> cameras = new HashSet<object>(ReferenceEqualityComparer.Instance);
 
         /// <summary>
-        /// On Linux Environment.GetFolderPath(LocalApplicationData) and (MyDocuments) are "" while
-        /// the folder does not exist, and the app keeps its settings and its SQLite database there.
+        /// On Linux Environment.GetFolderPath(LocalApplicationData) is "" while the folder does not
+        /// exist, and the app keeps its database and settings there; the same holds for MyDocuments
+        /// ($HOME/Documents), where SQLLiteDatabase keeps Inventory.db3 (else it lands in the
+        /// current folder).
         /// </summary>
         public static void EnsureDataFolder()
         {
@@ -35,8 +37,7 @@ namespace StandIns
             if (string.IsNullOrEmpty(dir))
                 dir = Path.Combine(home, ".local", "share");
             Directory.CreateDirectory(dir);
-            if (Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) == "")
-                Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
         }
 
         /// <summary>Launches the app's own MainActivity (OnCreate, OnResume) on the UI thread and waits until it settles.</summary>
