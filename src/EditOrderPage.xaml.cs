@@ -73,10 +73,10 @@ namespace LanvaTix
                         await DealWithLocalOrders();
                     }
                     
-                    // This runs even after the local lines were shown for review, so the server
-                    // lines replace the locally saved lines on screen. The review display lasts
-                    // only until this call returns.
-                    viewModel.SortAndDisplayOrders(await viewModel.OrdersFromServer(viewModel.SelectedOrderSummary));
+                    // Locally saved lines shown for review (local order maintenance mode) stay on
+                    // screen, so Close uploads them; otherwise the server lines are shown.
+                    if (!viewModel.LocalOrderMaintenanceMode)
+                        viewModel.SortAndDisplayOrders(await viewModel.OrdersFromServer(viewModel.SelectedOrderSummary));
 
 
                     

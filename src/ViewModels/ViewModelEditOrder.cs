@@ -687,9 +687,10 @@ namespace LanvaTix.ViewModels
                     return;
                 }
 
-                // This clears any pending item left from an earlier scan before a new one is
-                // built.
+                // This clears any pending item (and substitute) left from an earlier scan before a
+                // new one is built.
                 pendingOrderItem = null;
+                pendingAlternateOrderItem = null;
                 if (BuyGuideMode)
                 {
                     ModelStatus = "Buying guide mode: Attempting to find item in buy guide.";
@@ -974,10 +975,11 @@ namespace LanvaTix.ViewModels
             {
                 var subItem = await CreateProposedOrder(orderItem.SuggestedItemNumber, false);
                 if (subItem != null) {
-                    // The substitute records the line it replaces. It is used only when
-                    // autoSubDiscontinued is set, and otherwise the original line is returned.
+                    // The substitute records the line it replaces. It replaces the line only when
+                    // autoSubDiscontinued is set; otherwise the original line is returned and the
+                    // substitute is offered beside it (Accept Sub).
                     subItem.DiscontinuedItemNumber = orderItem.ItemNumber;
-                    if (autoSubDiscontinued) {orderItem = subItem; }
+                    if (autoSubDiscontinued) {orderItem = subItem; } else { PendingAlternateOrderItem = subItem; }
                 }
             }
             if (orderItem == null) {throw new Exception(DataSource.LastError);}
@@ -1147,9 +1149,8 @@ namespace LanvaTix.ViewModels
             try
             {
                 if (order == null) { throw new ArgumentNullException("order"); }
-                // This string comparison detects an unset DateTime, but it depends on the current
-                // culture's date format. Under another culture the default date is not replaced.
-                if (order.Orderdt.ToString() == "1/1/0001 12:00:00 AM"){order.Orderdt = DateTime.Now; }
+                // An unset order date (an offline line) takes the current time.
+                if (order.Orderdt == DateTime.MinValue){order.Orderdt = DateTime.Now; }
 
                 // The line is added to memory before the save. If the save fails, it stays in
                 // OrderItems with its local copy, and it is not rolled back.
@@ -1555,7 +1556,7 @@ namespace LanvaTix.ViewModels
                 // number or by SKU.
                 return orders
                     .OrderByDescending(o => o.Exceptcds)
-                    .ThenBy(o => o.LineNum)
+                    .ThenBy(o => o.Lineno)
                     .ToList();
             }
 
