@@ -548,7 +548,7 @@ namespace LanvaTix.Data
             }
         }
 
-        public List<BuyGuideLine> BuyGuideLines { get; set; }
+        public List<BuyGuideLine> BuyGuideLines => dbSync.Table<BuyGuideLine>().ToList();
 
         public List<PalmSession> PalmSessions()
         {

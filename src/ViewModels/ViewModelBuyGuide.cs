@@ -26,6 +26,25 @@ namespace LanvaTix.ViewModels
 
         public ViewModelBuyGuide(Data.DataLayer repo, INavigation nav) : base(repo, nav)
         {
+            // The server hands the guide out in lots of 500 lines; the store number is the
+            // server's, from its store info, after which the counts are refreshed.
+            LotSize = 500;
+            _ = GetStoreNumber();
+        }
+
+        async Task GetStoreNumber()
+        {
+            try
+            {
+                StoreInfo = await DataSource.GetStoreInfo();
+                StoreNumber = int.Parse(StoreInfo.StoreNumber);
+                OnPropertyChanged(nameof(StoreNumber));
+                await RefreshUI();
+            }
+            catch (Exception ex)
+            {
+                ModelStatus = "StoreInfo:" + ex.Message;
+            }
         }
 
         /// <summary>
@@ -39,6 +58,8 @@ namespace LanvaTix.ViewModels
             try
             {
                 ItemCountLocal = DataSource.SQLDb.GetBuyGuideLinesCount();
+                RefreshItems("");
+                GetBuyGuideLot(Lot);
                 {
                     ModelStatus = $"Local Lines:{ItemCountLocal}";
                     DataStatus = $"Local Lines:{ItemCountLocal}";

@@ -121,6 +121,22 @@ namespace LanvaTix.Views {
         }
 
 
+        private async void OnItemSelected(object sender, SelectionChangedEventArgs e)
+        {
+            try
+            {
+                if (e.CurrentSelection.Count > 0)
+                {
+                    await _vm.SelectItem(((LanvaTix.Models.BuyGuideLine)e.CurrentSelection[0]).ItemNumber);
+                    await myNav.PushAsync(new ViewBuyGuideItem(_vm));
+                }
+            }
+            catch(Exception ex)
+            {
+                await DisplayAlert("Error", ex.ToString(), "OK");
+            }
+        }
+
         private async void OnFindButtonClicked(object sender, EventArgs e)
         {
             try

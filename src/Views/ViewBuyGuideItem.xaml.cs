@@ -16,8 +16,7 @@ namespace LanvaTix.Views
         {
             InitializeComponent();
             this.vm = vm;
-            // The XAML binds BuyGuideItem.* and BuyGuideLine.* paths, so the view model must
-            // expose both properties or those labels stay empty.
+            // The XAML binds BuyGuideItem.* paths: the line chosen with SelectItem.
             BindingContext = vm;
         }
 
