@@ -68,6 +68,18 @@ namespace LanvaTix.Tests
             return Phone.Screen();
         }
 
+        /// <summary>Waits until the back office's data meets the condition (read under its lock).</summary>
+        public void ExpectServer(Func<BackOfficeStore, bool> condition, int seconds = 15)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                lock (BackOffice.Store) if (condition(BackOffice.Store)) return;
+                if (DateTime.UtcNow > end) throw new Xunit.Sdk.XunitException($"The back office's data did not change as expected. Screen:\n{Phone.Screen()}");
+                Thread.Sleep(100);
+            }
+        }
+
         public void Connect()
         {
             Run($"scan {BackOffice.ConnectText} LABEL-TYPE-QRCODE");
