@@ -127,6 +127,8 @@ namespace LanvaTix
                     return gridLayout;
                 })
             };
+            // Session rows show the session's own fields (CreateSessionTemplate, PalmItemBrowse.3).
+            sessionListView.ItemTemplate = CreateSessionTemplate();
             sessionListView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("LocalPalmSessions"));
             sessionListView.SetBinding(SelectableItemsView.SelectedItemProperty, new Binding("SelectedPalmSession", BindingMode.TwoWay));
 
