@@ -105,8 +105,9 @@ public partial class DisplayInfo : ContentPage
                                 await DisplayAlert(viewModel.FileInfoItem.Name + " ", "Deleted", "OK");
                             }
                             // Runs even when the file vanished during confirmation, so a stale
-                            // entry still leaves the list.
-                            viewModel.FileInfoItems.Remove(viewModel.FileInfoItem);
+                            // entry still leaves the list. A new list is assigned: the List raises
+                            // no change, so removing from it left the shown rows stale.
+                            viewModel.FileInfoItems = viewModel.FileInfoItems.Where(f => f != viewModel.FileInfoItem).ToList();
                         }
                         catch (Exception ex)
                         {
