@@ -61,9 +61,9 @@ namespace LanvaTix
 		public void ResetSettingsToDefault() => PopulateSettings(true);
 
 		/// <summary>
-		/// Removal is case-insensitive on Category. The re-added entries are the cached default
-		/// instances themselves, not copies, so later edits to them also change what
-		/// DefaultSettings returns. Nothing is saved here.
+		/// Removal is case-insensitive on Category. The re-added entries are copies of the cached
+		/// defaults, so later edits to them leave what DefaultSettings returns unchanged. Nothing
+		/// is saved here.
 		/// </summary>
 		public void ResetSettingsToDefault(string category)
 		{
@@ -75,7 +75,7 @@ namespace LanvaTix
 			}
 			foreach (var s in this.DefaultSettings().Where(w => w.Category.Equals(category, StringComparison.CurrentCultureIgnoreCase)))
 			{
-				this.SettingsList.Add(s);
+				this.SettingsList.Add(new Setting(s.Category, s.Name, s.DefaultValue));
 			}
 		}
 
@@ -128,11 +128,11 @@ namespace LanvaTix
 				{
 					int i = 0;
 					// Only names that are missing get added, and the match is case-insensitive.
-					// Existing entries keep their stored values, and the same default Setting
-					// instances become members of SettingsList.
+					// Existing entries keep their stored values, and copies of the default Setting
+					// instances become members of SettingsList, so edits never reach the defaults.
 					foreach (var setting in DefaultSettings())
 					{
-						i = i + AddSettingIfNotExistQuick(setting, false);
+						i = i + AddSettingIfNotExistQuick(new Setting(setting.Category, setting.Name, setting.DefaultValue), false);
 					}
 					//Update version
 					if (ReadDouble("SettingsVersion") != latestSettingsVersion)
