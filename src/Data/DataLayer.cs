@@ -413,7 +413,7 @@ namespace LanvaTix.Data
             try
             {
                 if (data == null) data = "";
-                if (data.StartsWith("CP")) return CommandInterpreted(data);
+                if (data.StartsWith("CP") || data.StartsWith("KIOSKMODE:")) return CommandInterpreted(data);
             }
             catch (Exception ex)
             {
@@ -464,6 +464,7 @@ namespace LanvaTix.Data
                 {
                     if (data.Split(':')[1] == "ON") ChangeKioskMode(true);
                     else if (data.Split(':')[1] == "OFF") ChangeKioskMode(false);
+                    return true;
                 }
             }
             catch (Exception ex)
