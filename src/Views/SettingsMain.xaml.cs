@@ -72,9 +72,16 @@ namespace LanvaTix.Views
             try
             {
                 // BuyGuideLineBrowse always closes with PopAsync on the navigation it is given, so
-                // it is always pushed, never shown modally.
-                var vmBuyGuide = new ViewModelBuyGuide(viewModel.DataSource, Navigation);
-                await Navigation.PushAsync(new BuyGuideLineBrowse(vmBuyGuide, Navigation));
+                // it is always pushed, never shown modally. A modal hub has no stack to push on:
+                // it closes, and the buy guide is pushed on the stack under it.
+                INavigation nav = Navigation;
+                if (viewModel.DataSource.IsModal(this))
+                {
+                    await Navigation.PopModalAsync();
+                    nav = viewModel.Navigation;
+                }
+                var vmBuyGuide = new ViewModelBuyGuide(viewModel.DataSource, nav);
+                await nav.PushAsync(new BuyGuideLineBrowse(vmBuyGuide, nav));
             }
             catch (Exception ex)
             {
