@@ -26,14 +26,17 @@ namespace StandIns
 
         /// <summary>
         /// On Linux Environment.GetFolderPath(LocalApplicationData) is "" while the folder does not
-        /// exist, and the app keeps its database and settings there.
+        /// exist, and the app keeps its settings and logs there; MyDocuments, where it keeps its
+        /// SQLite database, is "" likewise while ~/Documents does not exist.
         /// </summary>
         public static void EnsureDataFolder()
         {
+            string home = Environment.GetEnvironmentVariable("HOME") ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             string dir = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
             if (string.IsNullOrEmpty(dir))
-                dir = Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
+                dir = Path.Combine(home, ".local", "share");
             Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
         }
 
         /// <summary>Launches the app's own MainActivity (OnCreate, OnResume) on the UI thread and waits until it settles.</summary>
