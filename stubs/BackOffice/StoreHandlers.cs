@@ -27,6 +27,7 @@ namespace LanvaTix.BackOffice
         List<object> SendFile(ClientDTO r)
         {
             ReceivedFiles[P(r, 0)] = Payload<string>(r);
+            Console.WriteLine($"SendFile: received {P(r, 0)} ({ReceivedFiles[P(r, 0)].Length} characters)");
             return One(true);
         }
 
