@@ -115,7 +115,12 @@ namespace LanvaTix
         {
             var vm = new ViewModelPricer(dataSource, navigation);
             var pl = new LanvaTix.Views.PricerLink(vm, navigation);
-            await navigation.PushAsync(pl);
+            // Opened the way this page was shown (modal from the price checker's settings), as
+            // PricerLink's close pops that way.
+            if (dataSource.IsModal(this))
+                await navigation.PushModalAsync(pl);
+            else
+                await navigation.PushAsync(pl);
         }
         private async void OnbuttonViewItemsClicked(object sender, EventArgs e)
         {

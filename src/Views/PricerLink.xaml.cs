@@ -106,8 +106,11 @@ namespace LanvaTix.Views
         private async void OnCloseButtonClicked(object sender, EventArgs e)
         {
             viewModel.ModelStatus = "Close";
-            // Pops through the navigation passed in at construction.
-            await navigation.PopAsync();
+            // Pops through the navigation passed in at construction, the way the page was shown.
+            if (viewModel.DataSource.IsModal(this))
+                await navigation.PopModalAsync();
+            else
+                await navigation.PopAsync();
         }
     }
 }
