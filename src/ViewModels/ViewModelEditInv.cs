@@ -439,14 +439,14 @@ namespace LanvaTix.ViewModels
                     throw new Exception("Cannot find pricer item for item id:" + invItem.ItemNumber + ".");
                 }
 
-                // The flash is sent to the identifier of the first link on the web item, not to
+                // The flash is sent to the label barcode of the first link on the web item, not to
                 // the item's own number.
                 if (webItem.FirstLink == null)
                 {
                     throw new Exception("Cannot find pricer label for item id:" + webItem.ItemId + ".");
                 }
 
-                bool flashed = await FlashLabel(webItem.FirstLink.ItemId);
+                bool flashed = await FlashLabel(webItem.FirstLink.Barcode);
                 return flashed;
             }
             catch (Exception ex)

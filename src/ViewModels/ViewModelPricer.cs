@@ -267,7 +267,7 @@ namespace LanvaTix.ViewModels
                 ModelStatus = "Linked Label " + pLabel.Barcode + " to " + pItem.ItemId;
                 // The new link is added to the in-memory label so it matches the server without
                 // another fetch.
-                pLabel.Links.Add(link);
+                (pLabel.Links ??= new List<Link>()).Add(link);
                 return link;
             }
             else
@@ -283,7 +283,7 @@ namespace LanvaTix.ViewModels
             // would join.
             if (AutoLinkIsEnabled) { bool a = await Link(); return a; } else
             {
-                ModelStatus = "Ready to Link " + PricerItem.ItemId + " '" + PricerLabel.Barcode + "'.";
+                ModelStatus = "Ready to Link " + InventoryItem.ItemNumber + " '" + PricerLabel.Barcode + "'.";
                 return false;
             }
         }
@@ -479,7 +479,8 @@ namespace LanvaTix.ViewModels
                     ModelStatus = "No updates from CP required.";
                     return true;
                 }
-                await AddUpdateItem(PricerItem);
+                newItem.Links = PricerItem.Links;
+                await AddUpdateItem(newItem);
             }
             catch (Exception e)
             {

@@ -155,6 +155,7 @@ namespace LanvaTix.Models.Pricer
         private Dictionary<string, string> properties;
 
         [XmlIgnore]
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public Dictionary<string, string> Properties
         {
             // Built from the flat fields only when empty; afterwards it is not refreshed when
