@@ -706,6 +706,7 @@ namespace LanvaTix.ViewModels
                     if (DataSource.PricerMan != null) DataStatus = "Got Pricer Settings";
                     else DataStatus = "Did NOT Get Pricer Settings";
                     OnPropertyChanged("PricerEnabled");
+                    OnPropertyChanged("ShowPricerButton");
                 }
 
                 return true;
