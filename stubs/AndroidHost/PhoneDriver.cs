@@ -26,7 +26,8 @@ namespace StandIns
 
         /// <summary>
         /// On Linux Environment.GetFolderPath(LocalApplicationData) is "" while the folder does not
-        /// exist, and the app keeps its database and settings there.
+        /// exist, and the app keeps its database and settings there; the same holds for MyDocuments,
+        /// where it keeps its SQLite database (Inventory.db3), else it lands in the working folder.
         /// </summary>
         public static void EnsureDataFolder()
         {
@@ -34,6 +35,7 @@ namespace StandIns
             if (string.IsNullOrEmpty(dir))
                 dir = Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
             Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify));
         }
 
         /// <summary>Launches the app's own MainActivity (OnCreate, OnResume) on the UI thread and waits until it settles.</summary>
