@@ -18,7 +18,7 @@ namespace LanvaTix.BackOffice
                     // A full count covers every item in the store; other counts their own lines.
                     var lines = Store.LinesOf(count.CountId);
                     count.ItemCount = count.CountTy == "F" ? Store.Items.Count : lines.Count;
-                    count.ItemsNotCountedCount = count.ItemCount - lines.Count(l => l.StatusTy == "U");
+                    count.ItemsNotCountedCount = count.ItemCount - lines.Count(Counted);
                     count.Numitems = count.ItemCount;
                 }
             return Many(counts);
@@ -95,7 +95,7 @@ namespace LanvaTix.BackOffice
         List<object> UpdateCPCount(ClientDTO r)
         {
             var count = Store.Count(P(r, 0)) ?? throw No($"Count '{P(r, 0)}' not found.");
-            foreach (var line in Store.LinesOf(count.CountId).Where(l => l.StatusTy == "U"))
+            foreach (var line in Store.LinesOf(count.CountId).Where(Counted))
             {
                 var item = Store.Item(line.ItemNumber);
                 if (item == null) continue;
@@ -112,6 +112,10 @@ namespace LanvaTix.BackOffice
             count.FinalizeDateTime = DateTime.Now;
             return One(true);
         }
+
+        /// <summary>A line is counted once updated (the full count marks it U) or scanned (the batch
+        /// count clears its "Item Not Counted." exception).</summary>
+        static bool Counted(CountDetailPlus line) => line.StatusTy == "U" || line.ExceptMsg != NotCounted;
 
         /// <summary>The app maps scans to count lines through the lines' barcodes.</summary>
         CountDetailPlus WithBarcodes(CountDetailPlus line)
