@@ -111,33 +111,33 @@ namespace LanvaTix.BackOffice
             return One(true);
         }
 
-        // Parms: order group, vendor guid, palm id. The session's rows; a new session gets one row
-        // per item of the group's lines (quantities summed, promo ids and special orders listed).
+        // Parms: order group, vendor guid, palm id. The session's rows; the session gets one row
+        // per item of the group's lines that it has no row for yet (quantities summed, promo ids
+        // and special orders listed), so rows a handheld pushed before are kept.
         List<object> PalmItemsGroup(ClientDTO r)
         {
             string group = P(r, 0);
             int palm = Int(r, 2);
             var rows = Store.PalmItems.Where(p => p.PONo == group && p.PalmID == palm).ToList();
-            if (rows.Count == 0)
-            {
-                rows = Store.Orders.Where(o => o.Statusty == (int)OrderStatusType.Updated && o.Groupid == group)
-                    .GroupBy(o => o.SKUNum).Select(g => new PalmItem
-                    {
-                        PalmID = palm,
-                        PONo = group,
-                        ItemNumber = g.Key,
-                        Description1 = g.First().Description1,
-                        Description2 = g.First().Description2,
-                        OrderQty = g.Sum(o => o.QtyOrder),
-                        Price = g.First().Price,
-                        PromoID = string.Join(",", g.Select(o => o.Promoid).Where(p => !string.IsNullOrEmpty(p)).Distinct()),
-                        SpecialOrderStrings = g.Select(o => o.Layordid).Where(s => !string.IsNullOrEmpty(s)).Distinct().ToList(),
-                        BarcodeStrings = Store.Item(g.Key)?.Barcodes.Select(b => b.Data).ToList() ?? new List<string>(),
-                        Flags = "NNNNNNNN",
-                        Status = "",
-                    }).ToList();
-                Store.PalmItems.AddRange(rows);
-            }
+            var added = Store.Orders.Where(o => o.Statusty == (int)OrderStatusType.Updated && o.Groupid == group
+                    && !rows.Any(p => BackOfficeStore.Same(p.ItemNumber, o.SKUNum)))
+                .GroupBy(o => o.SKUNum).Select(g => new PalmItem
+                {
+                    PalmID = palm,
+                    PONo = group,
+                    ItemNumber = g.Key,
+                    Description1 = g.First().Description1,
+                    Description2 = g.First().Description2,
+                    OrderQty = g.Sum(o => o.QtyOrder),
+                    Price = g.First().Price,
+                    PromoID = string.Join(",", g.Select(o => o.Promoid).Where(p => !string.IsNullOrEmpty(p)).Distinct()),
+                    SpecialOrderStrings = g.Select(o => o.Layordid).Where(s => !string.IsNullOrEmpty(s)).Distinct().ToList(),
+                    BarcodeStrings = Store.Item(g.Key)?.Barcodes.Select(b => b.Data).ToList() ?? new List<string>(),
+                    Flags = "NNNNNNNN",
+                    Status = "",
+                }).ToList();
+            Store.PalmItems.AddRange(added);
+            rows.AddRange(added);
             return Many(rows);
         }
 
