@@ -87,6 +87,16 @@ namespace LanvaTix.Tests
             Expect("(Sign In)");
         }
 
+        /// <summary>A new session, connected and signed in (employee 101 has every right).</summary>
+        public static AppSession SignedIn(string employee = "101", string password = "1234")
+        {
+            var app = new AppSession();
+            app.Connect();
+            app.SignIn(employee, password);
+            app.Expect("Signed in as");
+            return app;
+        }
+
         public void SignIn(string employee = "101", string password = "1234")
         {
             Run("tap Sign In", $"tap {employee}", $"type password {password}", "tap OK");

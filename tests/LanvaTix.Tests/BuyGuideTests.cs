@@ -7,10 +7,7 @@ namespace LanvaTix.Tests
     {
         static AppSession OpenBuyGuide()
         {
-            var app = new AppSession();
-            app.Connect();
-            app.SignIn();
-            app.Expect("Signed in as Alice Manager");
+            var app = AppSession.SignedIn();
             app.Run("tap Settings", "tap Buy Guide");
             app.Expect("HH Store# 1");
             app.Run("tap Refresh");

@@ -8,15 +8,6 @@ namespace LanvaTix.Tests
     {
         const string Hammer = "062045100138", Bulbs6 = "062045100985", Tape = "062045100213";
 
-        static AppSession SignedIn()
-        {
-            var app = new AppSession();
-            app.Connect();
-            app.SignIn();
-            app.Expect("Signed in as Alice Manager");
-            return app;
-        }
-
         /// <summary>Batch Inventory, pick the count, Edit Count; returns when its lines are shown.</summary>
         static void OpenCount(AppSession app, string countId)
         {
@@ -41,7 +32,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void BatchCountIsScannedSavedAndClosedOnTheServer()
         {
-            using var app = SignedIn();
+            using var app = AppSession.SignedIn();
             OpenCount(app, "R1001");
             Assert.Equal("U", Status(app, "R1001"));
 
@@ -92,7 +83,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void CountSettingsChangeTheFirstScanAndRescanRulesOfTheNextCount()
         {
-            using var app = SignedIn();
+            using var app = AppSession.SignedIn();
             app.Run("tap Batch Inventory");
             app.Expect("Choose A Count:");
             app.Run("tap Settings", "type First Scan 1", "toggle Second Scan Add One");
@@ -120,7 +111,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void ItemNotOnTheCountIsAddedWhenAcceptedAndDroppedWhenDiscarded()
         {
-            using var app = SignedIn();
+            using var app = AppSession.SignedIn();
             OpenCount(app, "R1001");
             app.Run($"scan {Bulbs6} LABEL-TYPE-UPCA");
             app.Expect("== PromptNewCountDetail ==");
@@ -141,7 +132,7 @@ namespace LanvaTix.Tests
         /// <summary>Leaves the full count F1003 as the only open count, as the app needs to open it.</summary>
         static AppSession FullCountOnly()
         {
-            var app = SignedIn();
+            var app = AppSession.SignedIn();
             lock (app.BackOffice.Store)
                 app.BackOffice.Store.Counts.RemoveAll(c => c.CountTy == "R");
             app.Run("tap Batch Inventory");

@@ -8,15 +8,6 @@ namespace LanvaTix.Tests
     {
         const string Acme = "ACME | Acme Hardware Supply", Gardn = "GARDN | Green Garden Wholesale";
 
-        static AppSession SignedIn()
-        {
-            var app = new AppSession();
-            app.Connect();
-            app.SignIn();
-            app.Expect("Signed in as Alice Manager");
-            return app;
-        }
-
         static void OpenOrder(AppSession app, string vendor)
         {
             app.Run("tap Edit Order", $"tap {vendor}", "tap View Orders");
@@ -36,7 +27,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void AddedChangedAndDeletedLinesAreHeldByTheServer()
         {
-            using var app = SignedIn();
+            using var app = AppSession.SignedIn();
             OpenOrder(app, Acme);
             app.Run("scan 062045100985");
             app.Expect("Item#: 1000098");
@@ -58,7 +49,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void RescanAddsOneOnlyWhenSecondScanAddOneIsSet()
         {
-            using var app = SignedIn();
+            using var app = AppSession.SignedIn();
             OpenOrder(app, Acme);
             app.Run("scan 062045100138");
             app.Expect("Scanned existing order 1000013   Order:6");
@@ -76,7 +67,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void SubstituteOfADiscontinuedItemIsOfferedAndAccepted()
         {
-            using var app = SignedIn();
+            using var app = AppSession.SignedIn();
             OpenOrder(app, Gardn);
             app.Run("scan 062045100718");
             string prompt = app.Expect("Substitute#: 1000098");
@@ -92,7 +83,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void LinesAddedOfflineAreKeptAndOfferedForUploadWhenOpenedOnline()
         {
-            using var app = SignedIn();
+            using var app = AppSession.SignedIn();
             OpenOrder(app, Acme);
             app.Run("wifi off", "tap SKU #", "type SearchEntry 1000098");
             app.Expect("Item#: 1000098");

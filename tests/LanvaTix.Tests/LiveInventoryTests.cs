@@ -6,15 +6,6 @@ namespace LanvaTix.Tests
     /// <summary>Jobs 4 and 5: Live Inventory / Stock Check (look up and edit an item) and item photos.</summary>
     public class LiveInventoryTests
     {
-        static AppSession SignedIn(string employee = "101", string password = "1234")
-        {
-            var app = new AppSession();
-            app.Connect();
-            app.SignIn(employee, password);
-            app.Expect("Signed in as");
-            return app;
-        }
-
         static void Setting(AppSession app, string name, string value)
         {
             app.Run("tap Settings", "tap Settings", $"tap {name}", $"type entryDefaultValue {value}", "tap Save", "tap Close");
@@ -24,7 +15,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void LookUpEditWithAReasonAndTheServerHoldsTheChange()
         {
-            using var app = SignedIn();
+            using var app = AppSession.SignedIn();
             app.Run("tap Live Inventory");
             app.Expect("Lists received");
             app.Run("scan 062045100138");
@@ -64,7 +55,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void SkuEntryFindsTheItemAndSaysItsStockWhileAnUnknownCodeKeepsIt()
         {
-            using var app = SignedIn();
+            using var app = AppSession.SignedIn();
             Setting(app, "Speech:Enable", "True");
             app.Run("tap Live Inventory", "tap SKU #", "type SearchEntry 1000021");
             app.Expect("TAPE MEASURE 25FT");
@@ -79,7 +70,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void CancelOfTheReasonReturnsToTheItemUnsaved()
         {
-            using var app = SignedIn();
+            using var app = AppSession.SignedIn();
             app.Run("tap Live Inventory", "scan 062045100213");
             app.Expect("TAPE MEASURE 25FT");
             app.Run("type _quantityEntry 9", "tap Save");
@@ -97,7 +88,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void WithoutTheMaintenanceRightStockCheckIsReadOnly()
         {
-            using var app = SignedIn("102", "5678");
+            using var app = AppSession.SignedIn("102", "5678");
             app.Run("tap Stock Check", "scan 062045100138");
             string screen = app.Expect("CLAW HAMMER 16OZ");
             Assert.DoesNotContain("(Save)", screen);
@@ -116,7 +107,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void ABarcodeOfAnotherItemMovesOnlyWhenAllowBarcodeReassignIsOn()
         {
-            using var app = SignedIn();
+            using var app = AppSession.SignedIn();
             app.Run("tap Live Inventory", "scan 062045100138");
             app.Expect("CLAW HAMMER 16OZ");
             app.Run("tap Stats", "tap Assign Barcode", "scan 062045100213");
@@ -154,7 +145,7 @@ namespace LanvaTix.Tests
         [Fact]
         public void PhotosFromCameraAndGalleryAreResizedWithinTheirAspectAndSavedThenDeleted()
         {
-            using var app = SignedIn();
+            using var app = AppSession.SignedIn();
             app.Run("tap Live Inventory", "scan 062045100138");
             app.Expect("CLAW HAMMER 16OZ");
             app.Run("tap Image");
