@@ -19,53 +19,13 @@ namespace LanvaTix.Views
             NavigationPage.SetHasNavigationBar(this, false);
         }
 
-        private async void OnbuttonSettingsClicked(object sender, EventArgs e)
-        {
-            try
-            {
-                await Open(new Settings(viewModel.DataSource, Navigation));
-            }
-            catch (Exception ex)
-            {
-                await DisplayAlert("Error:", ex.Message, "OK");
-            }
-        }
+        private async void OnbuttonSettingsClicked(object sender, EventArgs e) => await Open(() => new Settings(viewModel.DataSource, Navigation));
 
-        private async void OnbuttonLanvaTixSettingsClicked(object sender, EventArgs e)
-        {
-            try
-            {
-                await Open(new LanvaTixSettings(viewModel, Navigation));
-            }
-            catch (Exception ex)
-            {
-                await DisplayAlert("Error:", ex.Message, "OK");
-            }
-        }
+        private async void OnbuttonLanvaTixSettingsClicked(object sender, EventArgs e) => await Open(() => new LanvaTixSettings(viewModel, Navigation));
 
-        private async void OnbuttonPrinterSettingsClicked(object sender, EventArgs e)
-        {
-            try
-            {
-                await Open(new PrinterSettings(viewModel, Navigation));
-            }
-            catch (Exception ex)
-            {
-                await DisplayAlert("Error:", ex.Message, "OK");
-            }
-        }
+        private async void OnbuttonPrinterSettingsClicked(object sender, EventArgs e) => await Open(() => new PrinterSettings(viewModel, Navigation));
 
-        private async void OnbuttonUtilitiesClicked(object sender, EventArgs e)
-        {
-            try
-            {
-                await Open(new Utilities(viewModel.DataSource, Navigation));
-            }
-            catch (Exception ex)
-            {
-                await DisplayAlert("Error:", ex.Message, "OK");
-            }
-        }
+        private async void OnbuttonUtilitiesClicked(object sender, EventArgs e) => await Open(() => new Utilities(viewModel.DataSource, Navigation));
 
         private async void OnbuttonBuyGuideClicked(object sender, EventArgs e)
         {
@@ -110,12 +70,19 @@ namespace LanvaTix.Views
         /// Shows a settings page the same way this page was shown, so the page's own close
         /// (PopModalAsync when it is modal, PopAsync otherwise) pops the matching stack.
         /// </summary>
-        private async Task Open(Page page)
+        private async Task Open(Func<Page> createPage)
         {
-            if (viewModel.DataSource.IsModal(this))
-                await Navigation.PushModalAsync(page);
-            else
-                await Navigation.PushAsync(page);
+            try
+            {
+                if (viewModel.DataSource.IsModal(this))
+                    await Navigation.PushModalAsync(createPage());
+                else
+                    await Navigation.PushAsync(createPage());
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error:", ex.Message, "OK");
+            }
         }
     }
 }
