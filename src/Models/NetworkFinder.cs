@@ -200,7 +200,7 @@ namespace LanvaTix.Models
 			}
 
 			// --- Notify
-			if (this._pingers.Count == 0) Complete?.Invoke("");
+			if (this._pingers.Count == 0 && !this.stop) Complete?.Invoke("");
 		}
 
 		public List<LanDevice> LanDevices => lanDevices;

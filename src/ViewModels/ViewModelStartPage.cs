@@ -81,8 +81,8 @@ namespace LanvaTix.ViewModels
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. Every early return skips the reschedule at the end, so the
-        /// loop stops until RunStartTimer or StartTimer is called again.
+        /// Runs on a thread-pool thread. Every exit, early returns included, schedules the next tick
+        /// at the interval set on the way.
         /// </summary>
         private async void TimerWork(object stateObject)
         {
@@ -99,8 +99,6 @@ namespace LanvaTix.ViewModels
                             bool validated = await ValidateServer();
                             if (!validated)
                             {
-                                // This value is never used, because the return that follows skips
-                                // StartTimer.
                                 intervalSeconds = 20;  //slow things down
                                 return;
                             }
@@ -146,8 +144,10 @@ namespace LanvaTix.ViewModels
                 // After an error the retry waits 10 seconds instead of 2.
                 intervalSeconds = 10;
             }
-
-            StartTimer(intervalSeconds * 1000);
+            finally
+            {
+                StartTimer(intervalSeconds * 1000);
+            }
         }
 
 

@@ -37,8 +37,8 @@ namespace LanvaTix.Tests
             using var app = new AppSession();
             app.Run("tap Settings", "tap Settings", "tap HostPort", $"type entryDefaultValue {app.BackOffice.Port}", "tap Save");
             app.Restart();
-            app.Run("tap Find Server");
-            app.Expect("Lanva Hardware", 60);
+            app.Run("wait 4", "tap Find Server"); // past the start timer's first tick (StartConnectDelay 3 s)
+            Assert.DoesNotContain("Could not find the server", app.Expect("Lanva Hardware", 60));
         }
 
         [Fact]
