@@ -215,6 +215,8 @@ namespace LanvaTix
                     return gridLayout;
                 }),
             };
+            // Item rows show the saved item's own fields (CreatePalmItemView, PalmItemBrowse.3).
+            PalmItemListView.ItemTemplate = new DataTemplate(CreatePalmItemView);
             PalmItemListView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("LocalPalmItems"));
             PalmItemListView.SetBinding(SelectableItemsView.SelectedItemProperty, new Binding("SelectedPalmItem", BindingMode.TwoWay));
 

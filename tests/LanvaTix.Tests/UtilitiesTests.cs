@@ -71,7 +71,10 @@ namespace LanvaTix.Tests
 
             app.Run("tap Settings", "tap Utilities", "tap Database", "tap Delete Items", "answer Yes");
             app.Expect("Deleted 0");
-            Assert.Contains("Scanned 1 of 1 items in Group G2001", app.Run("tap Group ID: G2001"));
+            string screen = app.Run("tap Group ID: G2001");
+            Assert.Contains("Scanned 1 of 1 items in Group G2001", screen);
+            // The item row shows the saved line's own values, not the column captions.
+            Assert.Contains("| Scanned | 1000039 |", screen);
             app.Run("tap Delete Session", "answer Yes");
             app.Expect("Deleted Locally Saved Items in G2001");
             using var db = new SQLiteConnection(Path.Combine(app.Home, "Documents", "Inventory.db3"));
