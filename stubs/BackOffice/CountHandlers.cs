@@ -33,11 +33,15 @@ namespace LanvaTix.BackOffice
             return One(true);
         }
 
-        // Parms: count id.
+        // Parms: count id. A full count has a line for every store item, as CountHeaders counts it.
         List<object> CountItems(ClientDTO r)
         {
-            if (Store.Count(P(r, 0)) == null) throw new Exception($"Count '{P(r, 0)}' not found.");
-            return Many(Store.LinesOf(P(r, 0)).Select(WithBarcodes));
+            var count = Store.Count(P(r, 0)) ?? throw new Exception($"Count '{P(r, 0)}' not found.");
+            if (count.CountTy == "F")
+                foreach (var item in Store.Items)
+                    if (!Store.LinesOf(count.CountId).Any(l => BackOfficeStore.Same(l.ItemNumber, item.ItemNumber)))
+                        NewFullCountLine(count, item);
+            return Many(Store.LinesOf(count.CountId).Select(WithBarcodes));
         }
 
         // Parms: count id, search text (item number or barcode). A full count takes in any store
@@ -49,30 +53,34 @@ namespace LanvaTix.BackOffice
             var item = Store.FindItem(P(r, 1));
             var line = lines.FirstOrDefault(l => BackOfficeStore.Same(l.ItemNumber, P(r, 1)))
                        ?? (item == null ? null : lines.FirstOrDefault(l => BackOfficeStore.Same(l.ItemNumber, item.ItemNumber)));
-            if (line == null && item != null && count.CountTy == "F")
-            {
-                line = new CountDetailPlus
-                {
-                    CountId = count.CountId,
-                    Seqno = lines.Select(l => l.Seqno).DefaultIfEmpty().Max() + 1,
-                    ItemNumber = item.ItemNumber,
-                    Description = item.Description1,
-                    Description2 = item.Description2,
-                    InvType = item.Invtype,
-                    CurrOnHand = item.QuantityOnHand, NewOnHand = item.QuantityOnHand,
-                    CurrMin = item.Minimum, NewMin = item.Minimum,
-                    CurrMax = item.Maximum, NewMax = item.Maximum,
-                    CurrRLoc = item.RetailLocationCode, NewRLoc = item.RetailLocationCode,
-                    RetailPrice = item.Price,
-                    StatusTy = "C",
-                    ExceptMsg = NotCounted,
-                    CreateDateTime = DateTime.Now,
-                    UpdateDateTime = DateTime.Now,
-                };
-                line.ResetEdits();
-                Store.CountLines.Add(line);
-            }
+            if (line == null && item != null && count.CountTy == "F") line = NewFullCountLine(count, item);
             return line == null ? None() : One(WithBarcodes(line));
+        }
+
+        /// <summary>Adds the full count's line for an item, uncounted, and returns it.</summary>
+        CountDetailPlus NewFullCountLine(CountHeaderPlus count, InventoryItemPlus item)
+        {
+            var line = new CountDetailPlus
+            {
+                CountId = count.CountId,
+                Seqno = Store.LinesOf(count.CountId).Select(l => l.Seqno).DefaultIfEmpty().Max() + 1,
+                ItemNumber = item.ItemNumber,
+                Description = item.Description1,
+                Description2 = item.Description2,
+                InvType = item.Invtype,
+                CurrOnHand = item.QuantityOnHand, NewOnHand = item.QuantityOnHand,
+                CurrMin = item.Minimum, NewMin = item.Minimum,
+                CurrMax = item.Maximum, NewMax = item.Maximum,
+                CurrRLoc = item.RetailLocationCode, NewRLoc = item.RetailLocationCode,
+                RetailPrice = item.Price,
+                StatusTy = "C",
+                ExceptMsg = NotCounted,
+                CreateDateTime = DateTime.Now,
+                UpdateDateTime = DateTime.Now,
+            };
+            line.ResetEdits();
+            Store.CountLines.Add(line);
+            return line;
         }
 
         // The payload is the saved count line; it replaces the stored one or joins the count.

@@ -78,6 +78,12 @@ namespace LanvaTix.Tests
                 Assert.Contains(app.BackOffice.Store.Item("1000021").Barcodes, b => b.Data == "777000111222");
             }
             Assert.DoesNotContain("R1001", app.Phone.Screen());
+
+            // The full count opened from the list has a line for every store item.
+            app.Run("tap F1003", "tap Edit Count");
+            string full = app.Expect("GARDEN HOSE 50FT");
+            Assert.Equal(11, full.Split('\n').Count(l => l.StartsWith("- ")));
+            Assert.DoesNotContain("Item Count Mismatch", full);
         }
 
         [Fact]
