@@ -11,7 +11,7 @@ namespace LanvaTix.Tests
             app.Run("tap Settings", "tap Buy Guide");
             app.Expect("HH Store# 1");
             app.Run("tap Refresh");
-            app.Expect("3 lots.");
+            app.Expect("2 lots.");
             return app;
         }
 
@@ -40,7 +40,7 @@ namespace LanvaTix.Tests
         {
             using var app = OpenBuyGuide();
             app.Run("tap Download");
-            app.Expect("Downloaded 1100 buy guide items", 120);
+            app.Expect("Downloaded 501 buy guide items", 120);
             app.Run("tap Edit PO");
             app.Expect("Choose An Order");
             app.Run("tap Edit PO");
