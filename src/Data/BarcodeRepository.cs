@@ -35,7 +35,7 @@ namespace LanvaTix.Data
 
         public void AddBarcodes(ObservableCollection<Order> orderItems)
         {
-            CreateDictionary(orderItems);
+            AddToDictionary(orderItems);
         }
 
         /// <summary>
@@ -66,8 +66,8 @@ namespace LanvaTix.Data
         }
 
         /// <summary>
-        /// Unlike the CreateDictionary overloads this does not clear first, but nothing in this
-        /// class calls it except CreateDictionary, so AddBarcodes still replaces the whole map.
+        /// Unlike the CreateDictionary overloads this does not clear first, so AddBarcodes keeps
+        /// the existing mappings and adds the new ones.
         /// </summary>
         private void AddToDictionary(ObservableCollection<Order> items)
         {
