@@ -145,8 +145,8 @@ namespace LanvaTix.Data
                     return this.detailedStatus;
                 }
             }
-            // Only real changes raise the event. UpdateStatus is invoked directly, so with
-            // DetailsEnabled set and no subscriber this setter throws.
+            // Only real changes raise the event, through UpdateStatusMessage, so nothing is shown
+            // when nothing is subscribed.
             set
             {
                 if (detailedStatus != value)
@@ -156,7 +156,7 @@ namespace LanvaTix.Data
                         detailedStatus = value;
                     }
                     if (DetailsEnabled)
-                        UpdateStatus("Deet:" + detailedStatus);
+                        UpdateStatusMessage("Deet:" + detailedStatus);
                 }
             }
         }
@@ -171,9 +171,9 @@ namespace LanvaTix.Data
 
             if (!NetworkIsAvailable) { LastError = "No Net"; throw new Exception("No Network Connection");}
 
-            // Calls UpdateStatus directly, so this throws when nothing is subscribed.
+            // Reported through UpdateStatusMessage, so nothing is shown when nothing is subscribed.
             if (Busy)
-                UpdateStatus("Warning Busy with " + BusyWith);
+                UpdateStatusMessage("Warning Busy with " + BusyWith);
 
             Busy = true;
             BusyWith = "DTO: " + DTOType + ":";
@@ -185,12 +185,13 @@ namespace LanvaTix.Data
             long elapsedSend = 0;
             long elapsedTurnAround = 0;
             long elapsedGetResponse = 0;
+            NetworkStream stream = null;
             try
             {
                 DetailedStatus = "Get Stream";
                 // Connecting is limited to 3 seconds. The timeout argument only covers waiting for
                 // the reply.
-                NetworkStream stream = GetStreamSync(this.hostURL, 3000); 
+                stream = GetStreamSync(this.hostURL, 3000);
                 if (stream == null)
                     throw new Exception("Get Objects: Unable to Connect to " + hostURL + ".");
                 elapsedGetStream = sw.ElapsedMilliseconds;
@@ -268,6 +269,7 @@ namespace LanvaTix.Data
             }
             finally
             {
+                stream?.Dispose();
                 Busy = false;
                 BusyWith = "";
             }
@@ -338,11 +340,11 @@ namespace LanvaTix.Data
                 debugString = Encoding.Default.GetString(readBuffer);
                 readBuffer2 = readBuffer;
                 // Renames a type name in the serialized text before deserializing. The replacement
-                // is re-encoded as ASCII, so any non-ASCII characters do not survive it.
+                // is re-encoded with the same encoding used to decode it.
                 if (debugString.Contains("ItemslsPlus"))
                 {
                     debugString = debugString.Replace("ItemslsPlus", "Itemsls");
-                    readBuffer2 = Encoding.ASCII.GetBytes(debugString);
+                    readBuffer2 = Encoding.Default.GetBytes(debugString);
                 }
                 Object obj =  DTO_Serializer.Deserialize(readBuffer2);
                 return obj;
