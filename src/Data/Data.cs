@@ -66,13 +66,20 @@ namespace LanvaTix.Data
             // stream and reports its message in LastError.
             var stream = await GetStream(hostURL);
 
-            if (SendString(stream, commandString, value))
+            try
             {
-                return await RecvString(stream);
+                if (SendString(stream, commandString, value))
+                {
+                    return await RecvString(stream);
+                }
+                else
+                {
+                    return "Failed: " + LastError;
+                }
             }
-            else
+            finally
             {
-                return "Failed: " + LastError;
+                Close(stream);
             }
         }
 
