@@ -35,13 +35,15 @@ namespace LanvaTix.Data
             }
         }
 
+        private static readonly System.Xml.Serialization.XmlSerializer ClientSerializer =
+            new System.Xml.Serialization.XmlSerializer(typeof(LanvaTix.Models.ClientDTO), TypeArray);
+
         public static byte[] SerializeToByteArray(LanvaTix.Models.ClientDTO cdt)
         {
             using (var stream = new System.IO.MemoryStream())
             {
-                // A new serializer is built on every call with the extra-types overload.
-                var serializer = new System.Xml.Serialization.XmlSerializer(typeof(LanvaTix.Models.ClientDTO), TypeArray);
-                serializer.Serialize(stream, cdt);
+                // One serializer built with the extra-types overload is shared by all calls.
+                ClientSerializer.Serialize(stream, cdt);
                 return stream.ToArray();
             }
         }
@@ -49,10 +51,9 @@ namespace LanvaTix.Data
         {
             using (var stream = new System.IO.MemoryStream(bytes))
             {
-                var serializer = new System.Xml.Serialization.XmlSerializer(typeof(LanvaTix.Models.ClientDTO), TypeArray);
                 // Returns null rather than throwing if the root element deserializes to something
                 // that is not a ClientDTO.
-                return serializer.Deserialize(stream) as LanvaTix.Models.ClientDTO;
+                return ClientSerializer.Deserialize(stream) as LanvaTix.Models.ClientDTO;
             }
         }
     }
@@ -99,7 +100,7 @@ namespace LanvaTix.Data
                     {
 
                         string strvalue = (string)value;
-                        if (strvalue.Length >= 0)
+                        if (strvalue.Length > 0)
                         {
                             // Invariant culture means "1.5" parses as one and a half regardless of
                             // device locale.
@@ -310,9 +311,8 @@ namespace LanvaTix.Data
 
             if (nullabledatevalue.HasValue)
             {
-                // Detects default(DateTime) by its string form, which depends on the current
-                // culture; under another culture the check fails and '0001-01-01' is emitted.
-                if (nullabledatevalue.ToString() == "1/1/0001 12:00:00 AM")
+                // Detects default(DateTime) by comparing with DateTime.MinValue.
+                if (nullabledatevalue.Value == DateTime.MinValue)
                 {
                     return "NULL";
                 }
@@ -338,7 +338,7 @@ namespace LanvaTix.Data
 
             if (nullabledateValue.HasValue)
             {
-                if (nullabledateValue.ToString() == "1/1/0001 12:00:00 AM")
+                if (nullabledateValue.Value == DateTime.MinValue)
                 {
                     return "?";
                 }
@@ -569,15 +569,14 @@ namespace LanvaTix.Data
         public static void AddValue(ref string fields, string fieldname, ref string query, double value)
         {
             fields += '"' + fieldname + "\",";
-            // Uses the current culture, so a device with comma decimals writes 1,5 and breaks the
-            // value list.
-            query += value.ToString() + ",";
+            // Uses the invariant culture so the decimal separator is always a dot.
+            query += value.ToString(CultureInfo.InvariantCulture) + ",";
         }
 
         public static void AddValue(ref string fields, string fieldname, ref string query, decimal value)
         {
             fields += '"' + fieldname + "\",";
-            query += value.ToString() + ",";
+            query += value.ToString(CultureInfo.InvariantCulture) + ",";
         }
 
         public static void AddValue(ref string fields, string fieldname, ref string query, DateTime value)
@@ -604,7 +603,7 @@ namespace LanvaTix.Data
 
         public static void AddValue(ref string query, double value)
         {
-            query += value.ToString() + ",";
+            query += value.ToString(CultureInfo.InvariantCulture) + ",";
         }
 
         public static void AddValue(ref string query, DateTime value)
@@ -636,7 +635,7 @@ namespace LanvaTix.Data
         }
         public static void ColumnAssign(ref string query, string columnname, double value)
         {
-            query += "'" + columnname + "'= " + value.ToString();
+            query += "'" + columnname + "'= " + value.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
