@@ -318,13 +318,14 @@ namespace LanvaTix.Data
                     }
                 }
                 // The await happens outside the lock because a lock cannot span an await.
-                // SearchInProgress is cleared only by HandleNetFinderResult, so a search that
-                // throws before Complete fires leaves the flag set and blocks later searches.
+                // SearchInProgress is cleared by HandleNetFinderResult, or by the catch below when
+                // the search throws before Complete fires.
                 var bresult = await this.NetworkFinder.StartSearch(1, 254, 128, this.HostPort, eachPingTimeoutms);
                 return bresult;
             }
             catch(Exception ex)
             {
+                this.SearchInProgress = false;
                 this.UpdateStatus("Error:" + ex.Message);
             }
             return false;
