@@ -190,7 +190,10 @@ namespace LanvaTix.Data
                 {
                     // With waitForResult false the method returns once the job is queued, before
                     // it is known to have finished.
-                    await WaitForPricerLabelResult(labelResultId);
+                    if (await WaitForPricerLabelResult(labelResultId) == false)
+                    {
+                        throw new Exception($"Label job {labelResultId} did not complete for label {barcode}");
+                    }
                 }
                
                 // With waitForResult true a zero id already throws inside the wait, so this branch
@@ -225,8 +228,8 @@ namespace LanvaTix.Data
             var timeoutAt = DateTime.Now.AddSeconds(TIMEOUTSECS);
             var waitFor = WAITTHISLONG;
             var resultStatus = "";
-            // Any status other than empty or IN_PROGRESS ends the loop and returns true, so a
-            // failed job status still counts as done.
+            // Any status other than empty or IN_PROGRESS ends the loop; only 'COMPLETED' returns
+            // true, so a failed job status returns false.
             while (resultStatus == "" || resultStatus == "IN_PROGRESS")
             {
                 // Thread.Sleep blocks the calling thread between polls instead of yielding the way
@@ -254,7 +257,7 @@ namespace LanvaTix.Data
                 }
                 waitFor = WAITTHISLONG * 5;
             }
-            return true;
+            return resultStatus == "COMPLETED";
         }
 
         public async Task<T?> GetResult<T>(int id, string endpoint)
