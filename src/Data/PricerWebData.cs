@@ -157,16 +157,18 @@ namespace LanvaTix.Data
         }
         /// <summary>
         /// The bearer token is copied into the client's headers only when the client is created.
-        /// The client is therefore rebuilt hourly, which also picks up a token renewed by JWToken
-        /// or M2MToken.
+        /// The client is therefore rebuilt hourly, and also whenever JWToken or M2MToken returns
+        /// a renewed token.
         /// </summary>
         public HttpClient HttpClientPricer
         {
             get
             {
-                // With a token lifetime shorter than an hour, requests can still carry the old
-                // token until this hourly rebuild.
+                // A token renewed before the hourly rebuild also forces a new client.
                 if (httpClientCreatedAt.AddMinutes(60) < DateTime.Now) { httpClientPricer = null; } // renew once an hour
+                if (httpClientPricer != null && !UseBasic() &&
+                    httpClientPricer.DefaultRequestHeaders.Authorization?.Parameter != (UseM2M ? M2MToken() : JWToken()))
+                { httpClientPricer = null; }
                 if (httpClientPricer == null)
                 {
                     httpClientPricer = NewClient();
