@@ -181,10 +181,22 @@ namespace LanvaTix.Data
         {
             get
             {
-                SQLiteConnection database = new SQLiteConnection(DatabasePath, true);
-                return database;
+                lock (connectionLock)
+                {
+                    if (connection == null || connectionPath != DatabasePath)
+                    {
+                        connection?.Close();
+                        connectionPath = DatabasePath;
+                        connection = new SQLiteConnection(connectionPath, true);
+                    }
+                    return connection;
+                }
             }
         }
+
+        private readonly object connectionLock = new object();
+        private SQLiteConnection connection;
+        private string connectionPath;
 
         public SQLiteAsyncConnection dbAsync
         {
@@ -364,13 +376,13 @@ namespace LanvaTix.Data
         {
             try
             {
-                // An empty item number returns null. Otherwise the lookup goes by primary key
-                // through Get, which throws when no row exists, and that is rewrapped here.
+                // An empty item number returns null. Otherwise the lookup goes by item number,
+                // which throws when no row exists, and that is rewrapped here.
                 if (itemnumber.Length == 0)
                 {
                     return null;
                 }
-                return this.Select<InventoryItemPlus>(itemnumber);
+                return dbSync.Table<InventoryItemPlus>().Where(f => f.ItemNumber == itemnumber).First();
 
             }
             catch (Exception error)
@@ -414,9 +426,9 @@ namespace LanvaTix.Data
             {
                 throw new Exception("Cannot add Item " + invItem.Label + " " + error.Message);
             }
-            // This returns false even after a successful insert. Failures are reported only by
+            // This returns true after a successful insert. Failures are reported by
             // exceptions.
-            return false;
+            return true;
         }
 
         public bool DeleteInventoryItem(InventoryItemPlus item)
@@ -473,8 +485,8 @@ namespace LanvaTix.Data
             {
                 throw new Exception("Cannot add buyguide Item " + bgLine.ItemNumber + " " + error.Message);
             }
-            // As with inventory items, success also returns false, and failure throws.
-            return false;
+            // As with inventory items, success returns true, and failure throws.
+            return true;
         }
 
         /// <summary>
@@ -745,7 +757,7 @@ namespace LanvaTix.Data
                     result = AddPalmItem(palmItem);
                 }
 
-                if (result)
+                if (result || !(addNew | updateExisting))
                 {
                     dbSync.Commit();
                 }
