@@ -82,9 +82,9 @@ namespace LanvaTix.Data
                             switch (colType)
                             {
                                 case SQLite3.ColType.Integer:
-                                    // INTEGER cells are read as 32-bit int, so values outside the
-                                    // int range are not kept intact.
-                                    clrType = typeof(int);
+                                    // INTEGER cells are read as 64-bit long, so the full range of
+                                    // SQLite integers is kept intact.
+                                    clrType = typeof(long);
                                     break;
                                 case SQLite3.ColType.Float:
                                     clrType = typeof(double);
