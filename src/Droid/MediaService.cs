@@ -43,7 +43,8 @@ namespace LanvaTix.Droid
             }
 
             Android.Graphics.Bitmap resizedImage = Android.Graphics.Bitmap.CreateScaledBitmap(originalImage, (int)newWidth, (int)newHeight, false);
-            originalImage.Recycle();
+            if (!resizedImage.Equals(originalImage))
+                originalImage.Recycle();
 
             using (MemoryStream ms = new MemoryStream())
             {
