@@ -29,8 +29,9 @@ namespace LanvaTix
             commonStates.States.Add(selected);
             VisualStateManager.GetVisualStateGroups(grid).Add(commonStates);
 
-            // Rows 0 and 1 share the leftover height equally. Row 2 is fixed at one unit and holds
+            // Rows 0, 1 and 2 share the leftover height equally. Row 3 is fixed at one unit and holds
             // the separator line.
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1) });
@@ -157,7 +158,7 @@ namespace LanvaTix
             // A span of 5 covers every column, so the line runs across the full row width.
             Grid.SetColumnSpan(separator, 5);
             // End alignment in the one-unit row keeps the line at the bottom edge of the item.
-            Grid.SetRow(separator, 2);
+            Grid.SetRow(separator, 3);
             grid.Children.Add(separator);
 
             return grid;
