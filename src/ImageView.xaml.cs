@@ -31,21 +31,25 @@ namespace LanvaTix
 
         private async void OnNewButtonClicked(object sender, EventArgs e)
         {
-            FileResult result = await MediaPicker.CapturePhotoAsync();
-            if (result != null)
-            {
-                // A null result means the user cancelled the camera, so only a non-null result has
-                // a stream to read.
-                var stream = await result.OpenReadAsync();
+            try {
+                FileResult result = await MediaPicker.CapturePhotoAsync();
+                if (result != null)
+                {
+                    // A null result means the user cancelled the camera, so only a non-null result has
+                    // a stream to read.
+                    var stream = await result.OpenReadAsync();
 
-                // The picked stream is copied into memory first because SaveImage takes a byte
-                // array, not a stream.
-                var memStream = new System.IO.MemoryStream();
-                await stream.CopyToAsync(memStream);
-                byte[] imageBytes = memStream.ToArray();
-                bool ok = await viewModel.SaveImage(imageBytes,result.FileName,true,viewModel.Quality);
-            } else {
-                viewModel.ModelStatus = "No Image Captured";
+                    // The picked stream is copied into memory first because SaveImage takes a byte
+                    // array, not a stream.
+                    var memStream = new System.IO.MemoryStream();
+                    await stream.CopyToAsync(memStream);
+                    byte[] imageBytes = memStream.ToArray();
+                    bool ok = await viewModel.SaveImage(imageBytes,result.FileName,true,viewModel.Quality);
+                } else {
+                    viewModel.ModelStatus = "No Image Captured";
+                }
+            } catch (Exception ex) {
+                viewModel.ModelStatus = "Error:" + ex.Message;
             }
         }
 
