@@ -212,7 +212,7 @@ namespace LanvaTix
         {
             // These commands are joined into one string and sent in a single transmission. The
             // dots value sets the tear-off distance.
-            List<string> tearmodeCommands = new List<string>() { "<STX>R;<ETX>", "<STX<SI>R1;<ETX>", $"<STX><SI>D{dots};<ETX>", "<STX<ESC>O;<ETX>", "<STX><ESC>p;<ETX>", "<STX><BS><ETX>" };
+            List<string> tearmodeCommands = new List<string>() { "<STX>R;<ETX>", "<STX><SI>R1;<ETX>", $"<STX><SI>D{dots};<ETX>", "<STX><ESC>O;<ETX>", "<STX><ESC>p;<ETX>", "<STX><BS><ETX>" };
             var res = await SendBTData(string.Join("", tearmodeCommands));
             return res;
         }
