@@ -26,7 +26,7 @@ namespace LanvaTix.Models
                 if (CountTy == "F")
                     return "Full Count " + CountId + ":";
                 else
-                    return CountId + " " + Description.Replace("Ty:", "Type:").Replace("Loc:", "Location:")
+                    return CountId + " " + (Description ?? "").Replace("Ty:", "Type:").Replace("Loc:", "Location:")
                                 .Replace("Emp:", "Employee:");
             }
         }
