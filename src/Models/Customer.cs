@@ -108,13 +108,13 @@ namespace LanvaTix.Models
             get
             {
 
-                var info = _taxExFl.Split(';');
+                var info = TaxExFl.Split(';');
                 if ((info[0] ?? "") == "1") { return true; } else { return false; }
 
             }
             set
             {
-                var info = _taxExFl.Split(';').OfType<string>().ToList();
+                var info = TaxExFl.Split(';').OfType<string>().ToList();
 
 
                 if (value) { info[0] = "1"; } else { info[0] = "0"; }
@@ -127,13 +127,13 @@ namespace LanvaTix.Models
             get
             {
 
-                var info = _taxExFl.Split(';');
+                var info = TaxExFl.Split(';');
                 if ((info[1] ?? "") == "1") { return true; } else { return false; }
 
             }
             set
             {
-                var info = _taxExFl.Split(';').OfType<string>().ToList();
+                var info = TaxExFl.Split(';').OfType<string>().ToList();
 
 
                 if (value) { info[1] = "1"; } else { info[1] = "0"; }
@@ -146,13 +146,13 @@ namespace LanvaTix.Models
             get
             {
 
-                var info = _taxExFl.Split(';');
+                var info = TaxExFl.Split(';');
                 if ((info[2] ?? "") == "1") { return true; } else { return false; }
 
             }
             set
             {
-                var info = _taxExFl.Split(';').OfType<string>().ToList();
+                var info = TaxExFl.Split(';').OfType<string>().ToList();
 
 
                 if (value) { info[2] = "1"; } else { info[2] = "0"; }
