@@ -76,10 +76,9 @@ namespace LanvaTix.Models
 
         public void Reset()
         {
-            // After this both references point at the same object, so later edits change the
-            // original as well and no change is detected; no property-changed event is raised
-            // either.
-            _current = _original;
+            // The current item is rebuilt as a deep clone of the original, so later edits never
+            // touch the original; no property-changed event is raised.
+            _current = _original != null ? LanvaTix.Data.DataFormatHelper.DeepClone(_original) : null;
         }
 
         private bool saving;
