@@ -444,12 +444,12 @@ namespace LanvaTix.Models
 
 		public bool IsOnMiscOrder
 		{
-			get { return (this.IsOnMiscOrderMessage != ""); }
+			get { return (this.IsOnMiscOrderMessage.Trim() != ""); }
 		}
 
 		/// <summary>
 		/// The text is never empty, because the literal spaces are always added, so IsOnMiscOrder
-		/// is always true.
+		/// trims it before checking.
 		/// </summary>
 		public string IsOnMiscOrderMessage
 		{
@@ -637,9 +637,9 @@ namespace LanvaTix.Models
 		[Ignore] [XmlIgnore] public bool ThereAreLocallyUnsavedChanges { get; set; } = false;
 
 		/// <summary>
-		/// This sets the backing field directly, so the ThereWereChanges and LocalStatus
-		/// notifications do not fire, and ThereAreLocallyUnsavedChanges is not set. The
-		/// notification is raised before the new value is stored.
+		/// A change sets ThereWereChanges, which also refreshes LocalStatus, while
+		/// ThereAreLocallyUnsavedChanges is not set. The
+		/// notification is raised after the new value is stored.
 		/// </summary>
 		public double QtyRecvd
 		{
@@ -648,7 +648,8 @@ namespace LanvaTix.Models
 			{
 				if (value != _qtyrecvd)
 				{
-					_thereWereChanges = true;
+					_qtyrecvd = value;
+					ThereWereChanges = true;
 					OnPropertyChanged("QtyRecvd");
 				}
 				_qtyrecvd = value;
