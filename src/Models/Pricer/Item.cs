@@ -147,10 +147,10 @@ namespace LanvaTix.Models.Pricer
 
         private List<string> sics;
         /// <summary>
-        /// The getter replaces the field with a new empty list on every read, so assigned values
-        /// are never returned.
+        /// The getter creates an empty list only when none has been assigned; assigned values
+        /// are returned.
         /// </summary>
-        public List<string> Sics { get { sics = new List<string>(); return sics; } set { sics = value; } }
+        public List<string> Sics { get { if (sics == null) sics = new List<string>(); return sics; } set { sics = value; } }
 
         private Dictionary<string, string> properties;
 
@@ -253,19 +253,18 @@ namespace LanvaTix.Models.Pricer
                 case Type doubleType when doubleType == typeof(double):
                     if (properties.TryGetValue(keyname, out stringvalue))
                     {
-                        if (double.TryParse(stringvalue, out double i))
+                        if (double.TryParse(stringvalue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double i))
                         {
                             return (T)(object)i;
                         }
                     }
                     break;
 
-                // TryParse uses the current culture, so a decimal comma or point must match the
-                // device setting.
+                // TryParse uses the invariant culture, matching how these values are written.
                 case Type _ when typeof(T) == typeof(double?):
                     if (properties.TryGetValue(keyname, out stringvalue))
                     {
-                        if (double.TryParse(stringvalue, out double i))
+                        if (double.TryParse(stringvalue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double i))
                         {
                             return (T)(object)i;
                         }
