@@ -521,8 +521,9 @@ namespace LanvaTix.ViewModels
                 CurrentEmployee = null;
                 ModelStatus = "Getting Employee List";
                 employees = await dataSource.EmployeeList();
-                var normalEmployee =
-                    Employees.FirstOrDefault(f => f.EmployeeIdString.ToLower().Contains(dataSource.SettingValue("DefaultEmployee").ToLower()));
+                string defaultEmployee = dataSource.SettingValue("DefaultEmployee");
+                var normalEmployee = string.IsNullOrEmpty(defaultEmployee) ? null :
+                    Employees.FirstOrDefault(f => f.EmployeeIdString.ToLower().Contains(defaultEmployee.ToLower()));
                 if (normalEmployee != null)
                 {
                     normalEmployee.SignedOn = true;
