@@ -267,6 +267,8 @@ namespace LanvaTix.ViewModels
                 // which for doubles yields infinity or NaN rather than an exception.
                 var itemsPerSec = downloadedLineCount / (int)sw.Elapsed.TotalSeconds;
                 var timeleftSeconds = ((lineTotalEst - downloadedLineCount) / itemsPerSec);
+                if (double.IsNaN(timeleftSeconds) || double.IsInfinity(timeleftSeconds))
+                    timeleftSeconds = 0;
                 // Adding the seconds to now and then subtracting now turns them into a TimeSpan.
                 // AddSeconds throws when the value is infinite or out of range.
                 var timeleft = DateTime.Now.AddSeconds(timeleftSeconds);
