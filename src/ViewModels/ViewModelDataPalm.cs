@@ -193,6 +193,7 @@ namespace LanvaTix.ViewModels
         }
         public void ShowAllPalmItems()
         {
+            if (selectedPalmSession == null) RefreshPalmItems();
             SelectedPalmSession = null;
         }
     }
