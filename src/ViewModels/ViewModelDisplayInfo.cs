@@ -54,12 +54,13 @@ namespace LanvaTix.ViewModels
                 if (fileInfoMode != value) {
                     fileInfoMode = value;
                     OnPropertyChanged();
+                    OnPropertyChanged(nameof(NotFileInfoMode));
                 }
             } 
         }
         /// <summary>
-        /// Raises no change notice of its own, so a binding to it refreshes only if the view reads
-        /// it again after FileInfoMode changes.
+        /// Raises no change notice of its own; the FileInfoMode setter raises one for it whenever
+        /// FileInfoMode changes.
         /// </summary>
         public bool NotFileInfoMode { get => !FileInfoMode; }
         /// <summary>
