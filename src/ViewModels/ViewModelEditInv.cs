@@ -55,10 +55,11 @@ namespace LanvaTix.ViewModels
                         Code = "",
                         Name = "No Location"
                     };
+                    var serverLocations = await DataSource.RetailLocations();
                     RetailLocations = new List<RetailLocation> { emptyLocation };
                     // This appends after the placeholder, so the server list never replaces the
                     // empty entry.
-                    RetailLocations.AddRange(await DataSource.RetailLocations());
+                    RetailLocations.AddRange(serverLocations);
                 }
                 if (AdjustmentReasons == null)
                 {
@@ -75,8 +76,9 @@ namespace LanvaTix.ViewModels
                         Code = "",
                         Name = "No Season"
                     };
+                    var serverSeasons = await DataSource.Seasons();
                     Seasons = new List<Season> { emptyLocation };
-                    Seasons.AddRange(await DataSource.Seasons());
+                    Seasons.AddRange(serverSeasons);
                 }
 
                 ModelStatus = "Lists received.";
@@ -814,6 +816,7 @@ namespace LanvaTix.ViewModels
         /// <param name="searchString"></param>
         public async Task<bool> SearchForAsync2(string searchString, string labelType)
         {
+            bool startedSearch = false;
             try
             {
                 // A search still flagged as running only blocks a new one for 15 seconds after it
@@ -829,6 +832,7 @@ namespace LanvaTix.ViewModels
                 ModelStatus = "Search for '" + searchString + "'";
                 EnsureDataIsOK(searchString, false);
                 Searching = true;
+                startedSearch = true;
                 SearchStartedAt = DateTime.Now;
 
                 // Read-only mode skips saving entirely. Otherwise the item on screen must save
@@ -915,8 +919,9 @@ namespace LanvaTix.ViewModels
             }
             finally
             {
-                // The busy flag is cleared on every exit, including the early busy return.
-                Searching = false;
+                // The busy flag is cleared on every exit of a search this call started.
+                if (startedSearch)
+                    Searching = false;
             }
             return false;
         }
@@ -950,7 +955,7 @@ namespace LanvaTix.ViewModels
                 string assigned = "";
                 if (AutoAssignRetailLocation)
                 {
-                    if (StickyRetailLocation != SelectedRetailLocation)
+                    if (StickyRetailLocation != null && StickyRetailLocation != SelectedRetailLocation)
                     {
                         assigned = "location " + StickyRetailLocation.Code;
                         SelectedRetailLocation = StickyRetailLocation;
@@ -1087,14 +1092,14 @@ namespace LanvaTix.ViewModels
                     }
                 }
                 // When the quantity changed with no reason code and no default reason is set, the
-                // save stops here. The reason picker opens, and its result (always true) is
-                // returned without writing the item in this call.
+                // save stops here. The reason picker opens, and false is returned without writing
+                // the item in this call.
                 if (InvPair.QuantityWasChanged && InvPair.ReasonCode == string.Empty)
                 {
                     if (AlwaysUseAdjustmentReason == null)
                     {
                         var result = await ChooseAdjustmentReason();
-                        return result;
+                        return false;
                     }
                     else
                     {
@@ -1118,7 +1123,7 @@ namespace LanvaTix.ViewModels
                         if (priceWasChanged && PricerEnabled && InvPair.CurrentItem.ElabelLinked)
                         {
                             var webItem = await DataSource.PricerMan.Items.Get(InvPair.CurrentItem.ItemNumber, "L");
-                            if (webItem.Price != InvPair.CurrentItem.Price)
+                            if (webItem != null && webItem.Price != InvPair.CurrentItem.Price)
                             {   
                                 DataStatus = $"Updating eLabel price from {webItem.Price} to {InvPair.CurrentItem.Price}";
                                 webItem.Price = InvPair.CurrentItem.Price;
@@ -1436,11 +1441,11 @@ namespace LanvaTix.ViewModels
                 if (doAssign) // No Else: _selectedSeason remains unchanged.
                 {
                     _selectedSeason = value;
-                    // Unlike the retail location setter, this reads value.Code directly rather
-                    // than going through SelectedSeasonCode.
-                    if (CurrentSeasonCode != _selectedSeason.Code)
+                    // Like the retail location setter, this goes through SelectedSeasonCode, so a
+                    // null selection writes the empty code.
+                    if (CurrentSeasonCode != SelectedSeasonCode)
                     {
-                        CurrentSeasonCode = _selectedSeason.Code;
+                        CurrentSeasonCode = SelectedSeasonCode;
                     }
                 }
                 // This fires even when the assignment was refused, so the UI returns to the kept
