@@ -522,10 +522,11 @@ namespace LanvaTix.ViewModels
             {
                 var itemNumber4000 = ItemNumberFrom4000Barcode( order.ItemNumber, "UPC");
                 var buyorder = await BuyingGuideOrder(itemNumber4000);
-                // The quantity from the scanned line is carried over to the buy-guide line. Lines
-                // with no buy-guide match keep their original order.
-                if (buyorder != null) { buyorder.QtyOrder = order.QtyOrder; }
-                returnOrders.Add(buyorder ?? order);
+                // The buy-guide item, description, price and costs are copied onto the scanned
+                // line, which keeps its quantity, PO, ids and vendor. Lines with no buy-guide
+                // match keep their original order.
+                if (buyorder != null && this.BuyGuideLine != null) { order.ItemNumber = buyorder.ItemNumber; order.Description1 = buyorder.Description1; order.Price = buyorder.Price; order.CostsSemiColon = buyorder.CostsSemiColon; }
+                returnOrders.Add(order);
             }
 
             return returnOrders;
@@ -557,7 +558,7 @@ namespace LanvaTix.ViewModels
                     item.VguidString = ordSummary.VendorGuid.ToString();
                     await this.AddUpdateLocalOrderLine(item);
                 }
-                items.AddRange(DataSource.SQLDb.GetOrders(ordSummary.VendorGuid.ToString(), ordSummary.PONo));
+                items.AddRange(DataSource.SQLDb.GetOrders(ordSummary.VendorGuid.ToString(), ordSummary.PONo).Where(v => !items.Any(i => i.ItemNumber == v.ItemNumber && i.Promoid == v.Promoid)).ToList());
             }
 
             List<Order> localOrders = items.Where(w => w.Promoid == promoId).ToList();
@@ -630,6 +631,7 @@ namespace LanvaTix.ViewModels
 
         public async void BarcodeHandler(object sender, ScanEventArgs e)
         {
+            bool ownsSearch = false;
             try
             {
                 // Manual entries from this page are accepted even when barcode response is
@@ -663,6 +665,7 @@ namespace LanvaTix.ViewModels
                         return;
                     }
                     this.SearchingFor = data;
+                    ownsSearch = true;
                 }
 
                 this.EnsureDataIsOK(data, false);
@@ -711,8 +714,8 @@ namespace LanvaTix.ViewModels
                     {
                         var p1 = PendingOrderItem;
                         // If the raw barcode yields no proposed line, the translated item number
-                        // is tried. CreateProposedOrder throws rather than returning null on
-                        // failure, and the catch below reports it.
+                        // is tried. CreateProposedOrder returns null when no line is proposed,
+                        // and the check below reports it.
                         if (p1 == null) { PendingOrderItem = await CreateProposedOrder(data, AlwaysUseSubstituteItems) ?? (data != barcodeItemNum ? await CreateProposedOrder(barcodeItemNum, AlwaysUseSubstituteItems) : null); }
                     }
                 }
@@ -749,9 +752,9 @@ namespace LanvaTix.ViewModels
             }
             finally
             {
-                // The finally block clears the guard on every exit, including early returns. It
-                // runs outside the lock.
-                this.SearchingFor = String.Empty;
+                // The finally block clears the guard on every exit of the call that set it,
+                // including early returns. It runs outside the lock.
+                if (ownsSearch) { this.SearchingFor = String.Empty; }
             }
         }
 
@@ -953,7 +956,7 @@ namespace LanvaTix.ViewModels
             }
         }
 
-        private async Task<Order> CreateProposedOrder(string itemNumber, bool autoSubDiscontinued)
+        private async Task<Order> CreateProposedOrder(string itemNumber, bool autoSubDiscontinued, bool findSubstitute = true)
         {
             Order orderItem = null;
             try
@@ -967,13 +970,13 @@ namespace LanvaTix.ViewModels
 
             if (orderItem == null)
             {
-                throw new Exception(DataSource.LastError);
+                return null;
             }
-            // When the server proposes a substitute, it is built with autoSub off. This limits
-            // recursion to one level.
-            if(orderItem.SuggestedItemNumber != string.Empty)
+            // When the server proposes a substitute, it is built with autoSub off and without a
+            // substitute of its own. This limits recursion to one level.
+            if(findSubstitute && orderItem.SuggestedItemNumber != string.Empty)
             {
-                var subItem = await CreateProposedOrder(orderItem.SuggestedItemNumber, false);
+                var subItem = await CreateProposedOrder(orderItem.SuggestedItemNumber, false, false);
                 if (subItem != null) {
                     // The substitute records the line it replaces. It replaces the line only when
                     // autoSubDiscontinued is set; otherwise the original line is returned and the
@@ -1782,9 +1785,11 @@ namespace LanvaTix.ViewModels
                 foreach (var orderLineItem in OrderItems.Where(w => !changesOnly || w.ThereWereChanges))
                 {
                     // Every buy-guide line is sent through update, including lines never added to
-                    // the server. UpdateOrderLineOnServer throws on failure rather than returning
-                    // null.
-                    var result = await UpdateOrderLineOnServer(orderLineItem);
+                    // the server. UpdateOrderLineOnServer throws on failure; the line is reported as
+                    // failed and the loop goes on.
+                    Order result = null;
+                    try { result = await UpdateOrderLineOnServer(orderLineItem); }
+                    catch (Exception lineEx) { DataStatus = lineEx.Message; }
                     if (result != null) { ModelStatus = "Uploaded " + orderLineItem.LabelLine1 + "."; counter++; }
                     else { ModelStatus = "Failed to Upload " + orderLineItem.LabelLine1+"."; }
                 }
@@ -1844,7 +1849,7 @@ namespace LanvaTix.ViewModels
                     }
                     // The local copy is deleted only after the server accepts the line, so a
                     // failed upload keeps its offline copy.
-                    if (result != null){ModelStatus = "Saved "+ orderLineItem.LabelLine1;await DeleteLocalOrderLineIfExists(orderLineItem);counter++;}else
+                    if (result != null){ModelStatus = "Saved "+ orderLineItem.LabelLine1;orderLineItem.ThereWereChanges = false;await DeleteLocalOrderLineIfExists(orderLineItem);counter++;}else
                     {
                         ModelStatus = "Failed to save " + orderLineItem.LabelLine1;
                     }
