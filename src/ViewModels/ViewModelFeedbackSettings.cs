@@ -397,8 +397,7 @@ namespace LanvaTix.ViewModels
         }
 
         /// <summary>
-        /// Only the cached audio Settings list is checked; changes to vibration settings are not
-        /// counted.
+        /// The cached audio Settings and VibSettings lists are checked.
         /// </summary>
         public bool ThereAreNoChanges
         {
@@ -411,15 +410,18 @@ namespace LanvaTix.ViewModels
         }
 
         /// <summary>
-        /// Until Settings has been read once, this is empty and Save does nothing.
+        /// Until Settings or VibSettings has been read once, this is empty and Save does nothing.
         /// </summary>
         public ObservableCollection<Setting> ModifiedSettings
         {
             get
             {
-                if (settings == null)
-                    return new ObservableCollection<Setting>();
-                return new ObservableCollection<Setting>(settings.Where(c => c.WasChanged == true));
+                List<Setting> modified = new List<Setting>();
+                if (settings != null)
+                    modified.AddRange(settings.Where(c => c.WasChanged == true));
+                if (vibSettings != null)
+                    modified.AddRange(vibSettings.Where(c => c.WasChanged == true));
+                return new ObservableCollection<Setting>(modified);
             }
         }
 
