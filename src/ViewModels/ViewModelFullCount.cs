@@ -50,6 +50,7 @@ namespace LanvaTix.ViewModels
 
         public async Task<InventoryItemPlus> SearchFor(string data, string labelType)
         {
+            bool searchAcquired = false;
             try
             {
                 // Only one search runs at a time; a scan arriving mid-search throws and is
@@ -59,6 +60,7 @@ namespace LanvaTix.ViewModels
                     if (Searching)
                         throw new Exception("Already searching...");
                     Searching = true;
+                    searchAcquired = true;
                 }
                 EnsureDataIsOK(data, false);
 
@@ -205,7 +207,8 @@ namespace LanvaTix.ViewModels
             {
                 lock (searchLock)
                 {
-                    Searching = false;
+                    if (searchAcquired)
+                        Searching = false;
                 }
 
             }
