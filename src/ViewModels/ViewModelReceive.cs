@@ -163,8 +163,9 @@ namespace LanvaTix.ViewModels
                     DataSource.UpdateSetting("ShakeSensorSpeed", speed.ToString());
                 }
 
-                // Each call adds the handler again, so the handler is attached once for every
-                // initialization.
+                // The handler is removed before it is added, so it is attached only once however
+                // often this runs.
+                Accelerometer.ShakeDetected -= Accelerometer_ShakeDetected;
                 Accelerometer.ShakeDetected += Accelerometer_ShakeDetected;
                 if (!Accelerometer.IsMonitoring)
                 {
@@ -597,6 +598,7 @@ namespace LanvaTix.ViewModels
         /// </summary>
         public async void BarcodeHandler(object sender, ScanEventArgs e)
         {
+            bool claimedScanner = false;
             try
             {
                 string data = e.Data;
@@ -616,6 +618,7 @@ namespace LanvaTix.ViewModels
                         throw new Exception("Scanner is busy.");
                     }
                     processingBarcode = true;
+                    claimedScanner = true;
                 }
                 ModelStatus = "Scanned '" + data + " " + labelType + "'";
                 // Runs before any lookup, so its checks apply to every scan, whether the item is
@@ -646,10 +649,10 @@ namespace LanvaTix.ViewModels
             }
             finally
             {
-                // This finally also runs when one of the earlier checks throws. That includes the
-                // "Scanner is busy" check, so a rejected second scan clears the flag even while
-                // the first scan is still being processed.
-                processingBarcode = false;
+                // Only the scan that set the busy flag clears it, so a rejected second scan leaves
+                // the flag set while the first scan is still being processed.
+                if (claimedScanner)
+                    processingBarcode = false;
             }
         }
 
@@ -1251,6 +1254,7 @@ namespace LanvaTix.ViewModels
                     throw new Exception("Inv Not found for '" + item.ItemNumber + "'.");
                 }
                 PalmItem newItem = CreatePalmItemfromInvItem(invItem, SelectedOrderSummary.GroupID);
+                DeletePalmItemOnLocalDB(item, true);
                 item.ItemNumber = newItem.ItemNumber;
                 item.Description1 = newItem.Description1;
                 item.Description2 = newItem.Description2;
@@ -1289,8 +1293,8 @@ namespace LanvaTix.ViewModels
         }
 
         /// <summary>
-        /// With force, this always succeeds without saving. Otherwise success depends only on the
-        /// point-of-sale update; the result of the save to the server is not used.
+        /// With force, this always succeeds without saving. Otherwise the save to the server must
+        /// succeed before the point-of-sale update is made, and success depends on both.
         /// </summary>
         public async Task<bool> EndSession(bool force)
         {
@@ -1310,7 +1314,7 @@ namespace LanvaTix.ViewModels
                     else
                     {
                         bool savedToServer = await SaveChangesToServer();
-                        success = await UpdateCashierPRO();
+                        success = savedToServer && await UpdateCashierPRO();
                     }
                 }
                 catch (Exception ex)
