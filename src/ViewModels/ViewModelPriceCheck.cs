@@ -57,6 +57,7 @@ namespace LanvaTix.ViewModels
         /// </summary>
         public async Task<bool> SearchForAsync2(string searchData)
         {
+            bool startedSearch = false;
             try
             {
                 if (searchData == string.Empty)
@@ -65,11 +66,12 @@ namespace LanvaTix.ViewModels
                 }
                 if (Searching)
                 {
-                    // This throw happens before Searching is set, but the finally block still
-                    // clears the flag, so the running search can be overlapped by the next scan.
+                    // This throw happens before Searching is set, so the finally block leaves
+                    // the running search's flag alone.
                     throw new Exception("Please wait for previous search result");
                 }
                 Searching = true;
+                startedSearch = true;
 
                 ModelStatus = "Searching " + searchData;
                 var theItem = await DataSource.GetInventoryItem(searchData, true);
@@ -102,7 +104,8 @@ namespace LanvaTix.ViewModels
             }
             finally
             {
-                Searching = false;
+                if (startedSearch)
+                    Searching = false;
             }
             return false;
         }
