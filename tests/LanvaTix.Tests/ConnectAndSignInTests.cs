@@ -78,6 +78,12 @@ namespace LanvaTix.Tests
         {
             using var app = new AppSession();
             app.Connect();
+            // An empty setting names nobody, so signing in still asks for a password.
+            app.Run("tap Settings", "tap Settings", "tap DefaultEmployee", "type entryDefaultValue", "tap Save", "tap Close");
+            app.Run("tap Sign In");
+            app.Expect("== SignIn ==");
+            app.Run("tap Cancel");
+            Assert.DoesNotContain("Signed in", app.Phone.Screen());
             app.Run("tap Settings", "tap Settings", "tap DefaultEmployee", "type entryDefaultValue 102", "tap Save", "tap Close");
             app.Run("tap Sign In");
             app.Expect("Signed in as Bob Clerk");

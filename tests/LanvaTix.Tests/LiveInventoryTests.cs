@@ -83,6 +83,13 @@ namespace LanvaTix.Tests
                 Assert.Equal(8, app.BackOffice.Store.Item("1000021").QuantityOnHand);
                 Assert.Empty(app.BackOffice.Store.Audits);
             }
+
+            // A scan of another item asks for the reason again and keeps the change on screen.
+            app.Run("scan 062045100138");
+            app.Expect("== ChooseAdjustment ==");
+            app.Run("tap DMG", "tap Just Once");
+            app.Expect("Saved 1000021");
+            lock (app.BackOffice.Store) Assert.Equal(9, app.BackOffice.Store.Item("1000021").QuantityOnHand);
         }
 
         [Fact]

@@ -74,5 +74,19 @@ namespace LanvaTix.Tests
             app.Expect("Rcv:1");
             Assert.Contains("[sound] pluck.wav", app.Device);
         }
+
+        [Fact]
+        public void AVibrationPatternChangedAloneIsSaved()
+        {
+            using var app = new AppSession();
+            app.Connect();
+            app.SignIn();
+            app.Expect("Signed in as Alice Manager");
+            app.Run("tap Receiving", "tap BOLT", "tap View Orders", "tap G2001", "tap Settings", "tap Audio and Vibration");
+            app.Run("toggle Vibration Feedback Enabled", "toggle Audio Feedback Enabled", "pick Select an Event FBVib:ItemFound", "pick Select a Vibration Pattern Long", "tap Save");
+            app.Expect("== ReceiveCountSettings ==");
+            var saved = System.Xml.Linq.XDocument.Load(Path.Combine(app.Home, ".local", "share", "LanvaTixent.set"));
+            Assert.Equal("Long", saved.Root.Elements().Single(s => (string)s.Element("Name") == "FBVib:ItemFound").Element("DefaultValue").Value);
+        }
     }
 }

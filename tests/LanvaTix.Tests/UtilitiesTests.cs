@@ -71,6 +71,8 @@ namespace LanvaTix.Tests
 
             app.Run("tap Settings", "tap Utilities", "tap Database", "tap Delete Items", "answer Yes");
             app.Expect("Deleted 0");
+            app.Run("tap Show All");
+            app.Expect("1 Order Items in total.");
             string screen = app.Run("tap Group ID: G2001");
             Assert.Contains("Scanned 1 of 1 items in Group G2001", screen);
             // The item row shows the saved line's own values, not the column captions.
