@@ -1,5 +1,5 @@
 // The phone stand-in (stubs/AndroidHost): the user's hands on the phone. Starts the app's own
-// MainActivity as Android does, runs the commands of PLAN.md ("The phone") against the page on top,
+// MainActivity as Android does, runs the phone's commands (README.md) against the page on top,
 // always on the UI thread, and returns the screen once the UI thread has settled. Used by
 // Program.cs and, through a ProjectReference, by the tests.
 using System;

@@ -1,6 +1,6 @@
 // The phone stand-in (stubs/AndroidHost): a console program that does Android's part for LanvaTix.
 // It starts the app's own MainActivity, prints the screen, then runs the commands read one a line
-// from standard input (see PLAN.md, "The phone"), printing the screen after each. Device output
+// from standard input (the commands README.md lists), printing the screen after each. Device output
 // (speech, vibration, sound, printer bytes, opened links, toasts) is printed as it happens.
 //   dotnet run --project stubs/AndroidHost [-- --printer NAME] [--printer-file PATH]
 using System;

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace LanvaTix.Tests
 {
-    /// <summary>Job 10: the buy guide (download in lots, browse, order in buy-guide mode, upload).</summary>
+    /// <summary>The buy guide (download in lots, browse, order in buy-guide mode, upload).</summary>
     public class BuyGuideTests
     {
         static AppSession OpenBuyGuide()

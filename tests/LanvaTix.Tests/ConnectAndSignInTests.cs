@@ -7,7 +7,7 @@ using Xunit;
 
 namespace LanvaTix.Tests
 {
-    /// <summary>Jobs 2, 3 and 16: connecting to the store server, signing in and out, barcode commands.</summary>
+    /// <summary>Connecting to the store server, signing in and out, barcode commands.</summary>
     public class ConnectAndSignInTests
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace LanvaTix.Tests
 {
-    /// <summary>Jobs 6 and 7: the batch count and the full count.</summary>
+    /// <summary>The batch count and the full count.</summary>
     public class CountTests
     {
         const string Hammer = "062045100138", Bulbs6 = "062045100985", Tape = "062045100213";

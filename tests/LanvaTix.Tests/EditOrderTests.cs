@@ -3,7 +3,7 @@ using Xunit;
 
 namespace LanvaTix.Tests
 {
-    /// <summary>Job 9: editing a purchase order (vendor, order, lines) against the back office.</summary>
+    /// <summary>Editing a purchase order (vendor, order, lines) against the back office.</summary>
     public class EditOrderTests
     {
         const string Acme = "ACME | Acme Hardware Supply", Gardn = "GARDN | Green Garden Wholesale";

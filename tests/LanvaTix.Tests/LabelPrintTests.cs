@@ -2,7 +2,7 @@ using Xunit;
 
 namespace LanvaTix.Tests
 {
-    /// <summary>Job 13: shelf labels on the paired Bluetooth printer (ZPL or IPL by setting) and the printer settings.</summary>
+    /// <summary>Shelf labels on the paired Bluetooth printer (ZPL or IPL by setting) and the printer settings.</summary>
     public class LabelPrintTests
     {
         /// <summary>Signed in, with a printer of that name paired and the item on the Live Inventory screen.</summary>

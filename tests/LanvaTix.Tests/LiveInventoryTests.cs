@@ -3,7 +3,7 @@ using Xunit;
 
 namespace LanvaTix.Tests
 {
-    /// <summary>Jobs 4 and 5: Live Inventory / Stock Check (look up and edit an item) and item photos.</summary>
+    /// <summary>Live Inventory / Stock Check (look up and edit an item) and item photos.</summary>
     public class LiveInventoryTests
     {
         static void Setting(AppSession app, string name, string value)

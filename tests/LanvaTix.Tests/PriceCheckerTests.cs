@@ -2,7 +2,7 @@ using Xunit;
 
 namespace LanvaTix.Tests
 {
-    /// <summary>Job 12: the customer price checker (kiosk mode).</summary>
+    /// <summary>The customer price checker (kiosk mode).</summary>
     public class PriceCheckerTests
     {
         static void SetPriceChecker(AppSession app, params string[] moreSettings)

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace LanvaTix.Tests
 {
-    /// <summary>Job 11: electronic shelf labels (Pricer) against the label web-service replacement.</summary>
+    /// <summary>Electronic shelf labels (Pricer) against the label web-service replacement.</summary>
     public class PricerTests
     {
         const string Upc = "062045100213", ItemId = "1000021", Esl = "N4100000000000001";

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace LanvaTix.Tests
 {
-    /// <summary>Job 8: receiving a purchase order.</summary>
+    /// <summary>Receiving a purchase order.</summary>
     public class ReceiveTests
     {
         const string Screws = "062045100398", Anchors = "062045100473", Bolts = "062045990012";

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace LanvaTix.Tests
 {
-    /// <summary>Job 14: the settings hub (SettingsMain), the pages it opens and the settings they keep.</summary>
+    /// <summary>The settings hub (SettingsMain), the pages it opens and the settings they keep.</summary>
     public class SettingsTests
     {
         [Fact]

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace LanvaTix.Tests
 {
-    /// <summary>Job 1: MainActivity starts the app on its main page or, in price-checker mode, the price checker.</summary>
+    /// <summary>MainActivity starts the app on its main page or, in price-checker mode, the price checker.</summary>
     public class StartTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace LanvaTix.Tests
 {
-    /// <summary>Job 15 and the KIOSKMODE command of job 16: support links, logs, the local database, resets, kiosk mode.</summary>
+    /// <summary>Utilities and the KIOSKMODE barcode command: support links, logs, the local database, resets, kiosk mode.</summary>
     public class UtilitiesTests
     {
         [Fact]
