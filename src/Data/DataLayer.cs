@@ -1265,9 +1265,9 @@ namespace LanvaTix.Data
                 var memStream = new System.IO.MemoryStream();
                 await stream.CopyToAsync(memStream);
                 var bytes = memStream.ToArray();
-                var papayaWhip = new Dictionary<string, byte[]>();
-                papayaWhip.Add(result.FileName, bytes);
-                return papayaWhip;
+                var pickedImage = new Dictionary<string, byte[]>();
+                pickedImage.Add(result.FileName, bytes);
+                return pickedImage;
             }
 
             return null;
