@@ -403,8 +403,7 @@ namespace LanvaTix.Models.Pricer
                 bool sameOnPromo = (compareTo.OnPromo == this.OnPromo);
                 bool samePrPrice = (compareTo.PromoPrice == this.PromoPrice);
                 bool samePrice = (compareTo.Price == this.Price);
-                // Despite the name, this compares Unit.
-                bool sameQOH = (compareTo.Unit == this.Unit);
+                bool sameUnit = (compareTo.Unit == this.Unit);
                 bool sameStyle = (compareTo.PresentationStyle == this.PresentationStyle);
 
                 string result = "";
@@ -423,7 +422,7 @@ namespace LanvaTix.Models.Pricer
                 if (includeAllProperties)
                 {
                     if (!sameUPC) result += "UPC'" + this.Primary_UPC + "'<>'" + compareTo.Primary_UPC + "' ";
-                    if (!sameQOH) result += "Un'" + this.Unit + "'<>'" + compareTo.Unit + "' ";
+                    if (!sameUnit) result += "Un'" + this.Unit + "'<>'" + compareTo.Unit + "' ";
                     if (!sameStyle) result += "Psty'" + this.PresentationStyle + "'<>'" + compareTo.PresentationStyle + "' ";
                 }
 
