@@ -71,13 +71,13 @@ namespace LanvaTix.ViewModels
                     ModelStatus = "Getting Seasons";
                     // This is the same placeholder pattern as retail locations: the empty code
                     // maps to "No Season".
-                    var emptyLocation = new Models.Season()
+                    var emptySeason = new Models.Season()
                     {
                         Code = "",
                         Name = "No Season"
                     };
                     var serverSeasons = await DataSource.Seasons();
-                    Seasons = new List<Season> { emptyLocation };
+                    Seasons = new List<Season> { emptySeason };
                     Seasons.AddRange(serverSeasons);
                 }
 
