@@ -497,13 +497,13 @@ namespace LanvaTix.Data
 
         public async System.Threading.Tasks.Task<List<Customer>> Customers()
         {
-            var seaList = new List<Customer>();
+            var customerList = new List<Customer>();
             try
             {
                 var objList = await GetObjects("CustomerList", new List<string> { "" }, this.ShortTimeout);
                 foreach (Customer o in objList)
                 {
-                    seaList.Add(o);
+                    customerList.Add(o);
                 }
             }
             catch (Exception ex)
@@ -512,7 +512,7 @@ namespace LanvaTix.Data
                 throw new Exception("No Customers available.");
             }
 
-            return seaList;
+            return customerList;
         }
 
         public async System.Threading.Tasks.Task<List<Employee>> EmployeeList()
