@@ -579,9 +579,9 @@ namespace LanvaTix.Data
             try
             {
                 var results = await GetObjects("VendorSummariesOrdStatus", parms, this.ShortTimeout);
-                foreach (VendorSummary order in results)
+                foreach (VendorSummary summary in results)
                 {
-                    objList.Add(order);
+                    objList.Add(summary);
                 }
             }
             catch (Exception ex)
@@ -602,9 +602,9 @@ namespace LanvaTix.Data
             try
             {
                 var results = await this.GetObjects("GetVendorItem", parms, this.ShortTimeout);
-                foreach (VendorItemPlus order in results)
+                foreach (VendorItemPlus vendorItem in results)
                 {
-                    objList.Add(order);
+                    objList.Add(vendorItem);
                 }
             }
             catch (Exception ex)
