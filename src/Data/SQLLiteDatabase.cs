@@ -439,9 +439,9 @@ namespace LanvaTix.Data
                 {
                     throw new Exception("Inv Item is null");
                 }
-                InventoryItemPlus taxItem = dbSync.Table<InventoryItemPlus>().Where(w => w.ItemNumber == item.ItemNumber).FirstOrDefault();
+                InventoryItemPlus storedItem = dbSync.Table<InventoryItemPlus>().Where(w => w.ItemNumber == item.ItemNumber).FirstOrDefault();
 
-                int deleteResult = dbSync.Delete<InventoryItemPlus>(taxItem.ID);
+                int deleteResult = dbSync.Delete<InventoryItemPlus>(storedItem.ID);
                 if (deleteResult != 1)
                 {
                     throw new Exception("Unable to delete inventory item");
