@@ -83,21 +83,21 @@ namespace LanvaTix.ViewModels
                 // The non-short-circuit | still checks both sides. A missing item or label item
                 // counts as a mismatch, so the screen offers an update.
                 if (PricerItem == null | InventoryItem == null) { return true; }
-                Item a = CreatePricerItemFromInventoryItem(InventoryItem);
+                Item expected = CreatePricerItemFromInventoryItem(InventoryItem);
                 // CreatePricerItemFromInventoryItem already throws on null, so this throw cannot
                 // be reached through it.
-                if (a == null) { throw new Exception("Cannot create item for " + InventoryItem.ItemNumber); }
+                if (expected == null) { throw new Exception("Cannot create item for " + InventoryItem.ItemNumber); }
                 // ItemId is compared ignoring case. ItemName is compared exactly.
-                var a1 = PricerItem.ItemId.Equals(a.ItemId, StringComparison.OrdinalIgnoreCase);
-                var a2 = PricerItem.ItemName.Equals(a.ItemName);
+                var sameItemId = PricerItem.ItemId.Equals(expected.ItemId, StringComparison.OrdinalIgnoreCase);
+                var sameName = PricerItem.ItemName.Equals(expected.ItemName);
                 // A null ItemName2 or Unit is treated as equal to an empty one, so null against ""
                 // is not reported as a mismatch.
-                var a3 = (PricerItem.ItemName2 ?? "") == (a.ItemName2 ?? "");
-                var a4 = PricerItem.Price == a.Price;
-                var a5 = PricerItem.PromoPrice == a.PromoPrice;
-                var a6 = PricerItem.OnPromo == a.OnPromo;
-                var a7 = (PricerItem.Unit ?? "") == (a.Unit ?? "");
-                bool allSame = a1 & a2 & a3 & a4 & a5 & a6 & a7;
+                var sameName2 = (PricerItem.ItemName2 ?? "") == (expected.ItemName2 ?? "");
+                var samePrice = PricerItem.Price == expected.Price;
+                var samePromoPrice = PricerItem.PromoPrice == expected.PromoPrice;
+                var sameOnPromo = PricerItem.OnPromo == expected.OnPromo;
+                var sameUnit = (PricerItem.Unit ?? "") == (expected.Unit ?? "");
+                bool allSame = sameItemId & sameName & sameName2 & samePrice & samePromoPrice & sameOnPromo & sameUnit;
                 return !allSame;
             }
         }
