@@ -180,7 +180,7 @@ namespace LanvaTix
                         // runs only after the push.
                         await ViewModelEditInv.Init();
                     await Navigation.PushAsync(new EditItemTabbed(ViewModelEditInv));
-                    await ViewModelEditInv.SearchForAsync2(viewModel.SelectedItem.ItemNumber, "itemNumber");
+                    await ViewModelEditInv.SearchForAsync(viewModel.SelectedItem.ItemNumber, "itemNumber");
                     viewModel.ModelStatus = "";
 
                 }

@@ -186,7 +186,7 @@ namespace LanvaTix
                 // first and then loads the selected item by its number.
                 await ViewModelEditInv.Init();
                 await navigation.PushAsync(new EditItemTabbed(ViewModelEditInv));
-                await ViewModelEditInv.SearchForAsync2(this.viewModel.SelectedPalmItem.ItemNumber, "itemNumber");
+                await ViewModelEditInv.SearchForAsync(this.viewModel.SelectedPalmItem.ItemNumber, "itemNumber");
                 this.viewModel.ModelStatus = "";
             }
         }

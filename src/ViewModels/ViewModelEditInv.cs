@@ -640,7 +640,7 @@ namespace LanvaTix.ViewModels
                     }
                     else
                     {
-                        var searchSucceeded = await SearchForAsync2(e.Data, e.LabelType);
+                        var searchSucceeded = await SearchForAsync(e.Data, e.LabelType);
                         if (searchSucceeded)
                         {
                             if (AlwaysGetSalesStats)
@@ -671,7 +671,7 @@ namespace LanvaTix.ViewModels
             }
             else
             {
-                var searchSucceeded = await SearchForAsync2(e.Data, e.LabelType);
+                var searchSucceeded = await SearchForAsync(e.Data, e.LabelType);
                 if (searchSucceeded)
                 {
                     if (AlwaysGetSalesStats)
@@ -814,7 +814,7 @@ namespace LanvaTix.ViewModels
         /// This is the primary barcode scan message handler.
         /// </summary>
         /// <param name="searchString"></param>
-        public async Task<bool> SearchForAsync2(string searchString, string labelType)
+        public async Task<bool> SearchForAsync(string searchString, string labelType)
         {
             bool startedSearch = false;
             try

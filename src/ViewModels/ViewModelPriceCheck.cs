@@ -49,13 +49,13 @@ namespace LanvaTix.ViewModels
         }
         public async void HandleNewBarcode(object sender, ScanEventArgs e)
         {
-            var success = await SearchForAsync2(e.Data);
+            var success = await SearchForAsync(e.Data);
         }
         /// <summary>
         /// Only one search runs at a time. A scan during a search fails with an error message
         /// instead of queueing.
         /// </summary>
-        public async Task<bool> SearchForAsync2(string searchData)
+        public async Task<bool> SearchForAsync(string searchData)
         {
             bool startedSearch = false;
             try
