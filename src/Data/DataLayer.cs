@@ -1251,7 +1251,7 @@ namespace LanvaTix.Data
             return result;
         }
 
-        public async Task<Dictionary<string, byte[]>> PickImageImageFromGallery()
+        public async Task<Dictionary<string, byte[]>> PickImageFromGallery()
         {
             var result = await MediaPicker.PickPhotoAsync(new MediaPickerOptions
             {

@@ -198,7 +198,7 @@ namespace LanvaTix.ViewModels
         {
             try
             {
-                var data = await dataSource.PickImageImageFromGallery();
+                var data = await dataSource.PickImageFromGallery();
                 return data;
             }
             catch (Exception e)
