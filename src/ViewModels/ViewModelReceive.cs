@@ -666,14 +666,14 @@ namespace LanvaTix.ViewModels
             PalmItem palmItem = PalmItems.FirstOrDefault(f => f.ItemNumber.Equals(data, StringComparison.OrdinalIgnoreCase));
             if (palmItem == null && BarcodesInMemory != null)
             {
-                string data2 = BarcodesInMemory.LookupItemNumber(data);
-                if (data2 == data)
+                string itemNumber = BarcodesInMemory.LookupItemNumber(data);
+                if (itemNumber == data)
                 {
-                    data2 = ItemNumberFrom4000Barcode(data, labelType);
+                    itemNumber = ItemNumberFrom4000Barcode(data, labelType);
                 }
-                if (data2 != data)
+                if (itemNumber != data)
                 {
-                    palmItem = PalmItems.FirstOrDefault(f => f.ItemNumber.Equals(data2, StringComparison.OrdinalIgnoreCase));
+                    palmItem = PalmItems.FirstOrDefault(f => f.ItemNumber.Equals(itemNumber, StringComparison.OrdinalIgnoreCase));
                 }
             }
             return palmItem;
