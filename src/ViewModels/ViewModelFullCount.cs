@@ -79,15 +79,15 @@ namespace LanvaTix.ViewModels
 
                 ModelStatus = "Scanned " + data;        
 
-                CountDetailPlus cwp = null;
+                CountDetailPlus countItem = null;
 
                 if (DataSource.NetworkIsAvailable)
                 {
                     DataStatus = "Searching " + data;
-                    cwp = await this.CountDetailItem(SelectedCount.CountId, data);
+                    countItem = await this.CountDetailItem(SelectedCount.CountId, data);
                     // When online, a server miss throws and ends the search, so the local database
                     // below is only consulted when offline.
-                    if (cwp == null)
+                    if (countItem == null)
                         throw new Exception(data + " not found!");
                 }
 
@@ -96,46 +96,46 @@ namespace LanvaTix.ViewModels
 
 
 
-                if (cwp != null)
+                if (countItem != null)
                 {
                     // Start the editable quantity from the server's on-hand value.
-                    cwp.EditedOnHand = cwp.NewOnHand;
-                    DataStatus = "Found " + cwp.Description;
+                    countItem.EditedOnHand = countItem.NewOnHand;
+                    DataStatus = "Found " + countItem.Description;
 
                 }
                 else
                 {
 
                     // check localDb anyway.
-                    cwp = DataSource.SQLDb.CountItem(this.CountID, data);
+                    countItem = DataSource.SQLDb.CountItem(this.CountID, data);
 
-                    if(cwp == null)
+                    if(countItem == null)
                     {
                         // check after removeing labelID to see if it's a found item.
-                        cwp = DataSource.SQLDb.CountItem(this.CountID, ItemNumberFrom4000Barcode(data, labelType));
+                        countItem = DataSource.SQLDb.CountItem(this.CountID, ItemNumberFrom4000Barcode(data, labelType));
 
                     }
 
-                    if (cwp != null)
+                    if (countItem != null)
                     {
-                        DataStatus = "Found Local " + cwp.Description;
+                        DataStatus = "Found Local " + countItem.Description;
                     }
                     else
                     {
                         // Unknown code: a placeholder item is built with the barcode as its item
                         // number, so quantities can still be recorded.
-                        cwp = new CountDetailPlus();
-                        cwp.CountId = CountID;
-                        cwp.ItemNumber = data;
-                        cwp.Description = "Scanned Barcode " + data;
-                        cwp.StatusTy = "C"; // in case they update qty's
+                        countItem = new CountDetailPlus();
+                        countItem.CountId = CountID;
+                        countItem.ItemNumber = data;
+                        countItem.Description = "Scanned Barcode " + data;
+                        countItem.StatusTy = "C"; // in case they update qty's
                         ModelStatus = "Scanned Barcode " + data;
                         DataStatus = DataSource.NetworkIsAvailable ? "Not recognized." : "No SKU until connected";
 
                     }
                 }
 
-                this.CurrentItem = cwp;
+                this.CurrentItem = countItem;
 
                 SetQtyBasedOnScanRules(CurrentItem, true);
 
