@@ -184,8 +184,8 @@ namespace LanvaTix
                     var entry = (Entry)sender;
                     if (entry.Text == null) return;
                     if (entry.Text.Length == 0) return;
-                    double yo = 0;
-                    if (!double.TryParse(entry.Text, out yo))
+                    double qty = 0;
+                    if (!double.TryParse(entry.Text, out qty))
                     {
                         // Non-numeric text is replaced with "0" before selecting, so typing over
                         // the selection always starts from a number; null or empty text leaves the
