@@ -124,13 +124,13 @@ namespace LanvaTix
         }
         private async void OnbuttonViewItemsClicked(object sender, EventArgs e)
         {
-            var vmr = new ViewModelDisplayInfo(navigation, dataSource);
-            var dInfo = new DisplayInfo(vmr, navigation);
-            vmr.TitleText = "Pricer View";
+            var dvm = new ViewModelDisplayInfo(navigation, dataSource);
+            var dInfo = new DisplayInfo(dvm, navigation);
+            dvm.TitleText = "Pricer View";
             // Only items returned for the "S" key are listed, sorted by item id and shown as "id
             // name price".
             IEnumerable<Models.Pricer.Item> items = await dataSource.PricerMan.Items.GetAll("S");
-            vmr.StringItems = items.OrderBy(o => o.ItemId).Select(s => string.Format("{0} {1} {2}", s.ItemId, s.ItemName, s.Price)).ToList();
+            dvm.StringItems = items.OrderBy(o => o.ItemId).Select(s => string.Format("{0} {1} {2}", s.ItemId, s.ItemName, s.Price)).ToList();
             await navigation.PushModalAsync(dInfo);
         }
         private async void OnbuttonDatabaseClicked(object sender, EventArgs e)
