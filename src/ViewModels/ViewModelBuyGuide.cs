@@ -355,7 +355,7 @@ namespace LanvaTix.ViewModels
             }
             int start = ((lot - 1) * 100);
             int index = start;
-            List<Models.BuyGuideLine> buyGuds = new List<Models.BuyGuideLine>();
+            List<Models.BuyGuideLine> lotLines = new List<Models.BuyGuideLine>();
             // When start equals Count the check passes and the result is an empty page.
             if (start > BuyGuideItems.Count)
             {
@@ -364,11 +364,11 @@ namespace LanvaTix.ViewModels
             }
             while (index < start + 100 && index < BuyGuideItems.Count)
             {
-                buyGuds.Add(BuyGuideItems[index]);
+                lotLines.Add(BuyGuideItems[index]);
                 index++;
             }
             DataStatus = $"{BuyGuideItems.Count} Buy Guide Items in Lot {lot}";
-            BuyGuideItemsLot = buyGuds;
+            BuyGuideItemsLot = lotLines;
         }
 
         List<Models.BuyGuideLine> _buyGuideItemsLot;
