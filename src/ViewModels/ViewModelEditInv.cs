@@ -1212,28 +1212,28 @@ namespace LanvaTix.ViewModels
             {
                 // The collection is rebuilt on every read and is not cached. Each sales record
                 // contributes its months newest first, in the order the records arrive.
-                var rsl = new List<ItemSalesMonth>();
+                var months = new List<ItemSalesMonth>();
                 foreach (var item in ItemSales)
                 {
-                    rsl.AddRange(item.SalesByMonth.OrderByDescending(o => o.Month));
+                    months.AddRange(item.SalesByMonth.OrderByDescending(o => o.Month));
                 }
                 // Max throws on an empty sequence, so the maxima are computed only when at least
                 // one month exists.
-                if (rsl.Count > 0)
+                if (months.Count > 0)
                 {
                     // Every row gets the same maxima so the rows can be drawn on one common scale.
                     // With RegTotal values 3, 7 and 5, every row gets MaxReg = 7.
-                    int maxReg = rsl.Select(s => s.RegTotal).Max();
-                    int maxPromo = rsl.Select(s => s.PromoTotal).Max();
-                    int maxTotal = rsl.Select(s => s.Total).Max();
-                    foreach (var r in rsl)
+                    int maxReg = months.Select(s => s.RegTotal).Max();
+                    int maxPromo = months.Select(s => s.PromoTotal).Max();
+                    int maxTotal = months.Select(s => s.Total).Max();
+                    foreach (var r in months)
                     {
                         r.MaxReg = maxReg;
                         r.MaxPromo = maxPromo;
                         r.MaxTotal = maxTotal;
                     }
                 }
-                return new ObservableCollection<ItemSalesMonth>(rsl);
+                return new ObservableCollection<ItemSalesMonth>(months);
             }
         }
         #endregion Sales History
