@@ -77,10 +77,10 @@ namespace LanvaTix.Data
         {
             lock (dbLock)
             {
-                Computer temp = ComputerByMachineName(machineName);
-                if (temp != null)
+                Computer computer = ComputerByMachineName(machineName);
+                if (computer != null)
                 {
-                    recentServers.Remove(temp);
+                    recentServers.Remove(computer);
                     this.Save();
                     return true;
                 }
