@@ -41,12 +41,12 @@ namespace LanvaTix.Droid
                 {
                     Android.Net.Uri uri = intent.Data;
                     Stream stream = ContentResolver.OpenInputStream(uri);
-                    Dictionary<string, Stream> temp = new Dictionary<string, Stream>();
+                    Dictionary<string, Stream> picked = new Dictionary<string, Stream>();
                     // The key is the picked content URI, and the value is an open stream the
                     // caller must read and dispose.
-                    temp.Add(uri.ToString(), stream);
+                    picked.Add(uri.ToString(), stream);
                     // Set the Stream as the completion of the Task
-                    PickImageTaskCompletionSource.SetResult(temp);
+                    PickImageTaskCompletionSource.SetResult(picked);
                 }
                 else
                 {
