@@ -61,14 +61,12 @@ namespace LanvaTix.ViewModels
         {
             // Converting to float first keeps the fraction; integer division would give 0 for
             // anything below 100, e.g. 45 becomes 0.45 instead of 0.
-            var toInt = (float)percent;
-            Progress = toInt / 100;
+            Progress = (float)percent / 100;
         }
 
         protected void DBProgressPercentUpdate(int percent)
         {
-            var toInt = (float)percent;
-            DBProgress = toInt / 100;
+            DBProgress = (float)percent / 100;
         }
 
         float progress;
