@@ -261,8 +261,7 @@ namespace LanvaTix.ViewModels
                 LotNumber++;
                 // Computed after the increment, so it runs one lot ahead. For example, after lot 1
                 // of 4 it reports 2/4 = 0.5, and after the last lot it exceeds 1.
-                float percentDone = LotNumber / (float)BuyGuideLotCountServer;
-                Progress = percentDone;
+                Progress = LotNumber / BuyGuideLotCountServer;
                 // Seconds are truncated to an int. Under one second elapsed this divides by zero,
                 // which for doubles yields infinity or NaN rather than an exception.
                 var itemsPerSec = downloadedLineCount / (int)sw.Elapsed.TotalSeconds;
