@@ -416,7 +416,7 @@ namespace LanvaTix.Data
                         this.DetailedStatus = String.Format("{0}/{1}", pointer, objectsize);
                         //May not want to send progress back on really small messages
                         if (objectsize > 1000)
-                            this.ProgressPercent?.Invoke((int)((pointer * 100) / objectsize));
+                            this.ProgressPercent?.Invoke(pointer * 100 / objectsize);
                     }
                 }
                 else
