@@ -32,14 +32,14 @@ namespace LanvaTix.Droid
             if (oldHeight > oldWidth)
             {
                 newHeight = height;
-                float ratio = (float)oldHeight / height;
-                newWidth = (float)oldWidth / ratio;
+                float ratio = oldHeight / height;
+                newWidth = oldWidth / ratio;
             }
             else
             {
                 newWidth = width;
-                float ratio = (float)oldWidth / width;
-                newHeight = (float)oldHeight / ratio;
+                float ratio = oldWidth / width;
+                newHeight = oldHeight / ratio;
             }
 
             Android.Graphics.Bitmap resizedImage = Android.Graphics.Bitmap.CreateScaledBitmap(originalImage, (int)newWidth, (int)newHeight, false);
