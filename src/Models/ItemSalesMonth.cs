@@ -68,7 +68,7 @@ namespace LanvaTix.Models
                 // gives 0.25.
                 if (MaxValue == 0)
                     return 0;
-                return (double)BarValue / (double)MaxValue;
+                return (double)BarValue / MaxValue;
             }
         }
         /**
