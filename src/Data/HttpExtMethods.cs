@@ -37,8 +37,7 @@ namespace LanvaTix.Data
             try
             {
                 string stringData = await client.GetStringAsync(requestUri);
-                var result = JsonConvert.DeserializeObject<T>(stringData);
-                return (T)result!;
+                return JsonConvert.DeserializeObject<T>(stringData)!;
             }
             catch (Exception ex)
             {
