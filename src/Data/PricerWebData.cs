@@ -213,14 +213,13 @@ namespace LanvaTix.Data
         {
             using (HttpClient client = BasicAuthClient(SecurityBaseURL, uname, pw))
             {
-                var tkn = await client.GetStringAsync(SecurityFullURL + "login");
+                var response = await client.GetStringAsync(SecurityFullURL + "login");
                 // Takes the second comma-separated field of the response, then the value after its
                 // first colon, stripping backslashes and quotes. This depends on the field order
                 // of the response text.
-                var str = tkn.ToString().Split(",")[1];
-                var str2 = str.Split(":")[1].Replace(@"\", "");
-                var str3 = str2.Replace("\"", "");
-                return str3;
+                var tokenField = response.Split(",")[1];
+                var token = tokenField.Split(":")[1].Replace(@"\", "");
+                return token.Replace("\"", "");
             }
 
         }
