@@ -104,8 +104,7 @@ namespace LanvaTix.Data
                                     clrType = typeof(string);
                                     break;
                             }
-                            var temp = ReadCol(connection, stmt, i, colType, clrType);
-                            rowList.Add(temp);
+                            rowList.Add(ReadCol(connection, stmt, i, colType, clrType));
                         }
                         list.Add(rowList);
                     }
