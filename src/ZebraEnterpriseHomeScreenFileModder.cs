@@ -102,9 +102,8 @@ namespace LanvaTix
             int startIndex = line.IndexOf(START);
             if (startIndex < 0) {throw new Exception(name + " not found in " + line);  }
 
-            string temp = line.Substring(startIndex);
             // "  <kiosk_mode_enabled>1</kiosk_mode_enabled>" yields "1".
-            return temp.Replace(START, "").Replace(END, "").Trim();       
+            return line.Substring(startIndex).Replace(START, "").Replace(END, "").Trim();       
         }
     }
 }
