@@ -148,8 +148,7 @@ namespace LanvaTix {
         {
             try
             {
-                string lvVMT = "EditCount";
-                ViewModels.ViewModelManualEntry vm = new(viewModel.DataSource, lvVMT, viewModel.Navigation);
+                ViewModels.ViewModelManualEntry vm = new(viewModel.DataSource, "EditCount", viewModel.Navigation);
                 ManualEntryPage pge = new(vm);
                 await this.Navigation.PushAsync(pge);
 
