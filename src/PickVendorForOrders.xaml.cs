@@ -96,8 +96,7 @@ namespace LanvaTix
             // Order summaries are loaded before the push so the next page opens with its data
             // already filled.
             await _vmRecv.RefreshOrderSummaries();
-            PickOrderSummary PSP = new PickOrderSummary(_vmRecv, navigation);
-            await navigation.PushAsync(PSP);
+            await navigation.PushAsync(new PickOrderSummary(_vmRecv, navigation));
 
             return true;
 
@@ -112,8 +111,7 @@ namespace LanvaTix
             }
 
             await _vmEdOrd.RefreshOrderSummaries();
-            PickEditOrder PseO = new PickEditOrder(_vmEdOrd);
-            await navigation.PushAsync(PseO);
+            await navigation.PushAsync(new PickEditOrder(_vmEdOrd));
             
             return true;
 
