@@ -165,8 +165,7 @@ namespace LanvaTix
 
         private async System.Threading.Tasks.Task<bool> ChooseAdjustmentReason()
         {
-            ChooseAdjustment vmChooseAdjustment = new(viewModel);
-            await viewModel.Navigation.PushModalAsync(vmChooseAdjustment);
+            await viewModel.Navigation.PushModalAsync(new ChooseAdjustment(viewModel));
             // Returns true once the modal is shown, not once a reason is chosen; the choice is
             // made later on the modal page.
             return true;

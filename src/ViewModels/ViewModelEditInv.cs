@@ -1397,8 +1397,7 @@ namespace LanvaTix.ViewModels
         {
             // The modal is pushed and the call returns at once. It does not wait for the user to
             // choose.
-            var md = new ChooseAdjustment(this);
-            await Navigation.PushModalAsync(md);
+            await Navigation.PushModalAsync(new ChooseAdjustment(this));
             return true;
         }
 
