@@ -108,8 +108,8 @@ namespace LanvaTix
                 // Only outside buy-guide mode: the order and vendor pickers are taken out of the
                 // stack so Back from the editor skips past them; only the first page of each type
                 // found is removed.
-                var b2 = RemovePage<PickOrderSummary>();
-                var b1 = RemovePage<PickVendorForOrders>();
+                RemovePage<PickOrderSummary>();
+                RemovePage<PickVendorForOrders>();
                 return true;
             }
             catch (Exception ex)

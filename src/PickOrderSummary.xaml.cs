@@ -89,7 +89,7 @@ namespace LanvaTix
                 if (_vmRecv.SelectedOrderSummary != null)
                 {
                     EditButtonIsEnabled = false;
-                    var go = await ReceiveOrder();
+                    await ReceiveOrder();
                     EditButtonIsEnabled = true;
                 }
 
@@ -99,7 +99,7 @@ namespace LanvaTix
             else if (_vmEdOrd.SelectedOrderSummary != null)
             {
                 EditButtonIsEnabled = false;
-                var go = await EditOrder();
+                await EditOrder();
             }
             else
                 await DisplayAlert("Error:", "Select an Order", "OK");

@@ -113,7 +113,7 @@ namespace LanvaTix.ViewModels
                 }
                 // The result is not used. This only returns whether a fetch was possible with a
                 // selected count.
-                var cts = await DataSource.Counts("C", true, CountID);
+                await DataSource.Counts("C", true, CountID);
                 var numcts = Counts.Count;
                 return true;
             }
