@@ -281,7 +281,7 @@ namespace LanvaTix.ViewModels
         {
             // Only auto-link links straight away. Otherwise the user is told what a manual Link
             // would join.
-            if (AutoLinkIsEnabled) { bool a = await Link(); return a; } else
+            if (AutoLinkIsEnabled) { return await Link(); } else
             {
                 ModelStatus = "Ready to Link " + InventoryItem.ItemNumber + " '" + PricerLabel.Barcode + "'.";
                 return false;
@@ -506,8 +506,7 @@ namespace LanvaTix.ViewModels
             LabelFlashColor = "#00ff00";
             LabelFlashType = 10;
             LabelFlashDuration = 30;
-            bool success = await FlashLabel();
-            return success;
+            return await FlashLabel();
         }
         /// <summary>
         /// Preset: red, flash type 30, duration 4.
@@ -517,8 +516,7 @@ namespace LanvaTix.ViewModels
             LabelFlashColor = "#ff0000";
             LabelFlashType = 30;
             LabelFlashDuration = 4;
-            bool success = await FlashLabel();
-            return success;
+            return await FlashLabel();
         }
         /// <summary>
         /// Preset: blue, flash type 50, duration 8.
@@ -528,8 +526,7 @@ namespace LanvaTix.ViewModels
             LabelFlashColor = "#0000ff";
             LabelFlashType = 50;
             LabelFlashDuration = 8;
-            bool success = await FlashLabel();
-            return success;
+            return await FlashLabel();
         }
         public async Task<bool> FlashLabel()
         {
