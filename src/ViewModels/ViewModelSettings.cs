@@ -35,8 +35,7 @@ namespace LanvaTix.ViewModels
             {
                 // Only the stored value "XXZ" counts as Zebra; any other value, including an unset
                 // one, reads as Intermec.
-                bool result = settingMan.ReadVar("BTPrinterPartName").Equals("XXZ", StringComparison.CurrentCultureIgnoreCase);
-                return result;
+                return settingMan.ReadVar("BTPrinterPartName").Equals("XXZ", StringComparison.CurrentCultureIgnoreCase);
             }
             set
             {
