@@ -133,8 +133,7 @@ namespace LanvaTix
                     break;
             }
 
-            var res = await SendBTData(label);
-            return res;
+            return await SendBTData(label);
         }
 
         private ZebraLabelGenerator2 ZebraLabelGenerator => new ZebraLabelGenerator2();
@@ -167,14 +166,12 @@ namespace LanvaTix
         private async Task<string> SendBTData(string data)
         {
             // The target printer is named by the BTPrinterPartName setting on every send.
-            var res = await DependencyService.Get<IBluetoothPrinter>().PrintBTAsync(data, dataSource.SettingValue("BTPrinterPartName"));
-            return res;
+            return await DependencyService.Get<IBluetoothPrinter>().PrintBTAsync(data, dataSource.SettingValue("BTPrinterPartName"));
         }
 
         public async Task<string> CalibrateZebra()
         {
-            var res = await SendBTData(CalibrateString());
-            return res;
+            return await SendBTData(CalibrateString());
         }
 
         public async Task<string> SetLabelTypeBlackMark()
@@ -213,8 +210,7 @@ namespace LanvaTix
             // These commands are joined into one string and sent in a single transmission. The
             // dots value sets the tear-off distance.
             List<string> tearmodeCommands = new List<string>() { "<STX>R;<ETX>", "<STX><SI>R1;<ETX>", $"<STX><SI>D{dots};<ETX>", "<STX><ESC>O;<ETX>", "<STX><ESC>p;<ETX>", "<STX><BS><ETX>" };
-            var res = await SendBTData(string.Join("", tearmodeCommands));
-            return res;
+            return await SendBTData(string.Join("", tearmodeCommands));
         }
 
         private DataLayer dataSource;
