@@ -1463,27 +1463,23 @@ namespace LanvaTix.ViewModels
 
         public async Task<string> CalibrateZebra()
         {
-            string result = await LabelMan.CalibrateZebra();
-            return result;
+            return await LabelMan.CalibrateZebra();
         }
 
         public async Task<string> SetLabelTypeBlackMark()
         {
-            string result = await LabelMan.SetLabelTypeBlackMark();
-            return result;
+            return await LabelMan.SetLabelTypeBlackMark();
         }
 
         public async Task<string> SetLabelTypeGapSense()
         {
-            string result = await LabelMan.SetLabelTypeGapSense();
-            return result;
+            return await LabelMan.SetLabelTypeGapSense();
         }
 
         public async Task<string> PrintBTLabel(string itemNumber)
         {
             InventoryItemPlus item = await DataSource.GetInventoryItem(itemNumber, true);
-            string result = await PrintBTLabel(item);
-            return result;
+            return await PrintBTLabel(item);
         }
 
         public async Task<string> PrintBTLabel(InventoryItemPlus item)
