@@ -269,13 +269,11 @@ namespace LanvaTix.Data
         /// </summary>
         public async System.Threading.Tasks.Task<bool> ServerAddressIsGood(string address, int port)
         {
-            bool result = await NetworkFinder.ServerAddressIsGood(address, port);
-            return result;
+            return await NetworkFinder.ServerAddressIsGood(address, port);
         }
         public async System.Threading.Tasks.Task<string> SuggestedServerURL(string address, int port)
         {
-            string result = await NetworkFinder.SuggestedServerURL(address, port);
-            return result;
+            return await NetworkFinder.SuggestedServerURL(address, port);
         }
 
         /// <summary>
@@ -320,8 +318,7 @@ namespace LanvaTix.Data
                 // The await happens outside the lock because a lock cannot span an await.
                 // SearchInProgress is cleared by HandleNetFinderResult, or by the catch below when
                 // the search throws before Complete fires.
-                var bresult = await this.NetworkFinder.StartSearch(1, 254, 128, this.HostPort, eachPingTimeoutms);
-                return bresult;
+                return await this.NetworkFinder.StartSearch(1, 254, 128, this.HostPort, eachPingTimeoutms);
             }
             catch(Exception ex)
             {
@@ -395,8 +392,7 @@ namespace LanvaTix.Data
 
         public int IPAddressCount()
         {
-            int iCount = this.comms.IPAddressCount();
-            return iCount;
+            return this.comms.IPAddressCount();
         }
         /// <summary>
         /// Uses a fixed 5000 ms timeout rather than the configured ones. A null or wrong-typed
