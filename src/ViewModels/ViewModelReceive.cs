@@ -1011,8 +1011,7 @@ namespace LanvaTix.ViewModels
 
         public async Task<bool> SetItemQtyCorrect(PalmItem item)
         {
-            bool ret = await SetItemScanned(item, false, true);
-            return ret;
+            return await SetItemScanned(item, false, true);
         }
 
         public async Task<PalmItem> PalmItemFromServer(string poNo, int palmID, string itemNumber)
@@ -1450,8 +1449,7 @@ namespace LanvaTix.ViewModels
             {
                 return "Select Order Item";
             }
-            string l = await PrintBTLabel(SelectedPalmItem.ItemNumber);
-            return l;
+            return await PrintBTLabel(SelectedPalmItem.ItemNumber);
         }
 
         string _lastError;
