@@ -20,8 +20,7 @@ namespace LanvaTix
             var pj = string.Join(Environment.NewLine, fields.Select(s=> s.PrintJobString()));
             // ^PO comes right after ^XA so the orientation covers every field. The fields are
             // joined with newlines.
-            var zpl = BOF + invertZPL(invert) + pj + EOF;
-            return zpl;
+            return BOF + invertZPL(invert) + pj + EOF;
         }
 
         List<ZebraLabelFieldSettings> FormatSettings(Models.InventoryItemPlus invItem, double labelOriginX, double labelOriginY, bool avoidLogo, bool printPrice, bool printMinMax, bool printQty, bool useUPC, string defaultFont, double scalex, double scaley)
