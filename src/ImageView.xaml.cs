@@ -108,13 +108,11 @@ namespace LanvaTix
         }
 
         public async Task<Dictionary<string, byte[]>> GetImageFromGallery() {
-            var taskPick = await viewModel.GetImageFromGallery();
-            return taskPick;
+            return await viewModel.GetImageFromGallery();
         }
 
         public async Task<Dictionary<string, byte[]>> PickImageFromGallery() {
-            var imageArray = await viewModel.PickImageFromGallery();
-            return imageArray;
+            return await viewModel.PickImageFromGallery();
         }
 
     }
