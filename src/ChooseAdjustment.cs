@@ -85,9 +85,7 @@ namespace LanvaTix {
                 await Navigation.PopModalAsync();
 
                 // Then save the record.
-                bool success = await _vmEdit.Save();
-
-                return success;
+                return await _vmEdit.Save();
             }
             // Return that everything went well.
             return true;
