@@ -40,8 +40,7 @@ namespace LanvaTix.Models
                     if (_text.Length == 0)
                         _text = "0";
                     double d = double.Parse(_text);
-                    string s = d.ToString(FormatString);
-                    return s;
+                    return d.ToString(FormatString);
                 }
                 else
                     return _text;
