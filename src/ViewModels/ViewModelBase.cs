@@ -35,8 +35,7 @@ namespace LanvaTix.ViewModels
         public async Task<bool> PromptUser(string message, string title, string ok = "OK", string cancel = "Cancel")
         {
             // True when the user taps the ok button, false for cancel.
-            var result = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(title, message, ok, cancel);
-            return result;
+            return await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(title, message, ok, cancel);
         }
 
         private string modelTitle;
