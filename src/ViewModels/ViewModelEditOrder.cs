@@ -597,8 +597,7 @@ namespace LanvaTix.ViewModels
             if (DataSource.NetworkIsAvailable)
             {
                 ModelStatus = "New Line: Getting inventory info...";
-                var itemInfo = await DataSource.GetInventoryItem(searchData, true);
-                return itemInfo;
+                return await DataSource.GetInventoryItem(searchData, true);
             }
             return null;
         }
@@ -1052,8 +1051,7 @@ namespace LanvaTix.ViewModels
         {
             try
             {
-                var returned = await this.DataSource.GetOrderFromServer(orderId);
-                return returned;
+                return await this.DataSource.GetOrderFromServer(orderId);
             }
             catch (Exception ex)
             {
@@ -1067,8 +1065,7 @@ namespace LanvaTix.ViewModels
         {
             try
             {
-                var returned = await this.DataSource.GetOrderFromServer(order.OrderId);
-                return returned;
+                return await this.DataSource.GetOrderFromServer(order.OrderId);
             }
             catch (Exception ex)
             {
@@ -1266,8 +1263,7 @@ namespace LanvaTix.ViewModels
         {
                 if (DataSource.NetworkIsAvailable)
                 {
-                    var deleted = await DataSource.DeleteOrderLine(order);
-                    return deleted;
+                    return await DataSource.DeleteOrderLine(order);
                 }
                 await PlayFeedback(FeedbackType.NetworkError);
                 ModelStatus = "Network Not Available.";
