@@ -499,8 +499,7 @@ namespace LanvaTix.ViewModels
 
         public int LocalPalmItemCount(int palmId)
         {
-            int count = DataSource.SQLDb.PalmItemCount(palmId);
-            return count;
+            return DataSource.SQLDb.PalmItemCount(palmId);
         }
 
         public int UnsavedChangesToServerCount
