@@ -341,8 +341,7 @@ namespace LanvaTix.ViewModels
 
             ModelStatus = "Searching for the Server";
             SearchingForServer = true;
-            bool status = await dataSource.StartServerIPSearch(5000);
-            return status;
+            return await dataSource.StartServerIPSearch(5000);
         }
 
         /// <summary>
@@ -1209,8 +1208,7 @@ namespace LanvaTix.ViewModels
             Assembly assembly = typeof(App).GetTypeInfo().Assembly;
             string prefix = "LanvaTix.Droid.Resources.raw.";
             if (!soundfile.StartsWith(prefix)) soundfile = prefix + soundfile;
-            Stream result = assembly.GetManifestResourceStream(soundfile);
-            return result;
+            return assembly.GetManifestResourceStream(soundfile);
         }
 
         
