@@ -198,8 +198,7 @@ namespace LanvaTix.ViewModels
         {
             try
             {
-                var data = await dataSource.PickImageFromGallery();
-                return data;
+                return await dataSource.PickImageFromGallery();
             }
             catch (Exception e)
             {
