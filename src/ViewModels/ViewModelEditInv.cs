@@ -290,14 +290,12 @@ namespace LanvaTix.ViewModels
 
         public async Task<T> GetResult<T>(int id, string typeString)
         {
-            var result = await DataSource.PricerMan.Items.GetResult<T>(id, typeString);
-            return result;
+            return await DataSource.PricerMan.Items.GetResult<T>(id, typeString);
         }
 
         public async Task<T> GetLabelsResult<T>(int id, string typeString)
         {
-            var result = await DataSource.PricerMan.Labels.GetResult<T>(id, typeString);
-            return result;
+            return await DataSource.PricerMan.Labels.GetResult<T>(id, typeString);
         }
 
         /// <summary>
@@ -448,8 +446,7 @@ namespace LanvaTix.ViewModels
                     throw new Exception("Cannot find pricer label for item id:" + webItem.ItemId + ".");
                 }
 
-                bool flashed = await FlashLabel(webItem.FirstLink.Barcode);
-                return flashed;
+                return await FlashLabel(webItem.FirstLink.Barcode);
             }
             catch (Exception ex)
             {
@@ -732,9 +729,7 @@ namespace LanvaTix.ViewModels
             try
             {
                 DataStatus = "Getting Pricer item from web";
-                var webItem = await DataSource.PricerMan.Items.Get(itemId, "L");
-
-                return webItem;
+                return await DataSource.PricerMan.Items.Get(itemId, "L");
             }
             catch (Exception ex)
             {
