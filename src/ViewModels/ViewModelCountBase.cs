@@ -590,8 +590,7 @@ namespace LanvaTix.ViewModels
 
         protected async Task<InventoryItemPlus> InventoryItem(string searchData)
         {
-            var theItem = await DataSource.GetInventoryItem(searchData, true);
-            return theItem;
+            return await DataSource.GetInventoryItem(searchData, true);
         }
         /// <summary>
         /// Online only. It saves the current item first so it is not left out, then pushes the
@@ -608,8 +607,7 @@ namespace LanvaTix.ViewModels
             {
                 await SaveItem(CurrentItem);
             }
-            var success = await SaveStoredItems();
-            return success;
+            return await SaveStoredItems();
         }
         private bool _setScannedAsUpdated;
         public bool OptionSetScannedAsUpdated
