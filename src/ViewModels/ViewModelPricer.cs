@@ -341,8 +341,7 @@ namespace LanvaTix.ViewModels
        
         public async Task<Item> GetItem(string id, string projection = "L")
         {
-            Item result = await DataSource.PricerMan.Items.Get(id, projection);
-            return result;
+            return await DataSource.PricerMan.Items.Get(id, projection);
         }
         public async Task<bool> Refresh()
         {
