@@ -359,8 +359,7 @@ namespace LanvaTix.Data
         /// </summary>
         public static int SQL92TimeInteger(DateTime datevalue)
         {
-            int value = Convert.ToInt32(datevalue.TimeOfDay.TotalSeconds);
-            return value;
+            return Convert.ToInt32(datevalue.TimeOfDay.TotalSeconds);
         }
 
         /// <summary>
@@ -480,8 +479,7 @@ namespace LanvaTix.Data
         public static string ProgressRemovePunct(string inputString)
         {
             // "%" becomes "Percent", e.g. "Margin %" gives "MarginPercent".
-            string outputstring = inputString.Replace("%", "Percent").Replace("-", "").Replace(" ", "");
-            return outputstring;
+            return inputString.Replace("%", "Percent").Replace("-", "").Replace(" ", "");
         }
 
         /// <summary>
