@@ -70,8 +70,7 @@ namespace LanvaTix.Data
         /// </summary>
         public async Task<IList<T>> GetAll(string projection = "S", int start = 0, int limit = 0)
         {
-            var collection = await webData.GetObjects<T>(projection, start, limit);
-            return collection;
+            return await webData.GetObjects<T>(projection, start, limit);
         }
 
         /// <summary>
@@ -85,8 +84,7 @@ namespace LanvaTix.Data
                 // The exception names id as the parameter although the check is on addObject.
                 throw new ArgumentException($"'{nameof(addObject)}' cannot be null.", nameof(id));
             }
-            var httpResult = await webData.AddUpdateObject(addObject, id, addEndPoint: "");
-            return httpResult;
+            return await webData.AddUpdateObject(addObject, id, addEndPoint: "");
         }
 
         public async Task<int> Delete(string id)
