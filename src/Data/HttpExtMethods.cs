@@ -27,9 +27,7 @@ namespace LanvaTix.Data
                 Content = httpContent
             };
 
-            HttpResponseMessage response = await client.SendAsync(request);
-
-            return response;
+            return await client.SendAsync(request);
         }
         // This is a generic method to get json from a response and parse it to a typed object via HttpClient
         public static async Task<T?> GetFromJsonAsync<T>(this HttpClient client, string requestUri)
