@@ -300,8 +300,7 @@ namespace LanvaTix.Data
         private async Task<NetworkStream> GetStreamFromDevice(Models.LanDevice device)
         {
             UpdateStatusMessage("Checking " + device.Address);
-            var stream = await GetStreamViaIP(device.Address);
-            return stream;
+            return await GetStreamViaIP(device.Address);
         }
 
         private async Task<NetworkStream> GetStreamViaIP(string IP)
