@@ -88,8 +88,7 @@ namespace LanvaTix.Data
 
         public SQLite.TableMapping GetMapping<T>()
         {
-            var map = dbSync.GetMapping<T>();
-            return map;
+            return dbSync.GetMapping<T>();
         }
 
         public void DropTable<T>() where T : class
@@ -202,8 +201,7 @@ namespace LanvaTix.Data
         {
             get
             {
-                SQLiteAsyncConnection database = new SQLiteAsyncConnection(DatabasePath, true);
-                return database;
+                return new SQLiteAsyncConnection(DatabasePath, true);
             }
 
         }
@@ -218,8 +216,7 @@ namespace LanvaTix.Data
         /// </summary>
         public List<Employee> Employees()
         {
-            var items = dbSync.Table<Employee>().ToList();
-            return items;
+            return dbSync.Table<Employee>().ToList();
         }
 
         /// <summary>
@@ -317,8 +314,7 @@ namespace LanvaTix.Data
 
         public bool CountItemExists(CountDetailPlus item)
         {
-            var exists = dbSync.Table<CountDetailPlus>().Where(w => w.CountId == item.CountId & w.ItemNumber == item.ItemNumber).Any();
-            return exists;
+            return dbSync.Table<CountDetailPlus>().Where(w => w.CountId == item.CountId & w.ItemNumber == item.ItemNumber).Any();
         }
 
         public CountDetailPlus CountItem(string countId, string itemNumber)
@@ -971,8 +967,7 @@ namespace LanvaTix.Data
 
         public List<string> GetVGUids()
         {
-            var vgUIDs = dbSync.Table<Order>().Select(s => s.VguidString).Distinct().ToList();
-            return vgUIDs;
+            return dbSync.Table<Order>().Select(s => s.VguidString).Distinct().ToList();
         }
 
         /// <summary>
@@ -984,27 +979,23 @@ namespace LanvaTix.Data
             if (vGUID != string.Empty)
             {
 
-                var foundItems = dbSync.Table<Order>().Where(f => f.VguidString == vGUID).ToList();
-                return foundItems;
+                return dbSync.Table<Order>().Where(f => f.VguidString == vGUID).ToList();
             }
             else
             {
-                var foundItems = dbSync.Table<Order>().ToList();
-                return foundItems;
+                return dbSync.Table<Order>().ToList();
             }
 
         }
 
         public List<Order> GetOrdersForGroup(string vGUID, string groupID)
         {
-            var foundItems = dbSync.Table<Order>().Where(f => f.VguidString == vGUID & f.Groupid == groupID).ToList();
-            return foundItems;
+            return dbSync.Table<Order>().Where(f => f.VguidString == vGUID & f.Groupid == groupID).ToList();
         }
 
         public List<Order> GetOrders(string vGUID, string PONO)
         {
-            var foundItems = dbSync.Table<Order>().Where(f => f.VguidString == vGUID & f.Pono == PONO).ToList();
-            return foundItems;
+            return dbSync.Table<Order>().Where(f => f.VguidString == vGUID & f.Pono == PONO).ToList();
         }
 
         public Order GetOrderInGroup(string vGUID, string groupID, string itemNumber, string promoId)
@@ -1012,8 +1003,7 @@ namespace LanvaTix.Data
 
             try
             {
-                var foundItem = dbSync.Table<Order>().Where(f => f.VguidString == vGUID & f.Groupid == groupID & f.ItemNumber == itemNumber & f.Promoid == promoId).FirstOrDefault();
-                return foundItem;
+                return dbSync.Table<Order>().Where(f => f.VguidString == vGUID & f.Groupid == groupID & f.ItemNumber == itemNumber & f.Promoid == promoId).FirstOrDefault();
 
             }
             catch (NullReferenceException)
@@ -1076,8 +1066,7 @@ namespace LanvaTix.Data
 
         public Order GetOrder(int sqlOrderId)
         {
-            var foundItem = dbSync.Table<Order>().Where(f => f.SQLOrderId == sqlOrderId).FirstOrDefault();
-            return foundItem;
+            return dbSync.Table<Order>().Where(f => f.SQLOrderId == sqlOrderId).FirstOrDefault();
         }
 
         public Order GetOrder(string vGUID, string PONO, string itemNumber, string promoId)
@@ -1087,8 +1076,7 @@ namespace LanvaTix.Data
                 // All orders are loaded and filtered in memory. A NullReferenceException or any
                 // other error yields null, the latter also reported through the status event.
                 var orders = dbSync.Table<Order>().ToList();
-                var foundItem = orders.Where(f => f.VguidString == vGUID & f.Pono == PONO & f.ItemNumber == itemNumber & f.Promoid == promoId).FirstOrDefault();
-                return foundItem;
+                return orders.Where(f => f.VguidString == vGUID & f.Pono == PONO & f.ItemNumber == itemNumber & f.Promoid == promoId).FirstOrDefault();
 
             }
             catch (NullReferenceException)
@@ -1256,8 +1244,7 @@ namespace LanvaTix.Data
         /// </summary>
         public T Select<T>(object pk) where T : new()
         {
-            var item = dbSync.Get<T>(pk);
-            return item;
+            return dbSync.Get<T>(pk);
         }
 
         /// <summary>
