@@ -1246,9 +1246,7 @@ namespace LanvaTix.Data
         public async Task<Dictionary<string, byte[]>> GetImageFromGallery()
         {
             var mediaService = DependencyService.Get<IMediaService>();
-            Dictionary<string, byte[]> result;
-            result = await mediaService.GetImageFromGallery();
-            return result;
+            return await mediaService.GetImageFromGallery();
         }
 
         public async Task<Dictionary<string, byte[]>> PickImageFromGallery()
@@ -1326,8 +1324,7 @@ namespace LanvaTix.Data
 
         public async Task<string> ItemNumberFromBarcode(string barcode)
         {
-            string itemNumber = await netDb.ItemNumberFromBarcode(barcode);
-            return itemNumber;
+            return await netDb.ItemNumberFromBarcode(barcode);
         }
 
         public string SKUKeyboardType
