@@ -107,8 +107,7 @@ namespace LanvaTix.Data
                 new KeyValuePair<string, string>("client_secret", storeSecret),
                 new KeyValuePair<string, string>("grant_type", "client_credentials")
             };
-            var result = await PostFormUrlEncoded<PricerAuthResponse>(url, postFields);
-            return result;
+            return await PostFormUrlEncoded<PricerAuthResponse>(url, postFields);
         }
         /// <summary>
         /// A fresh HttpClient is used here because the token request must not carry the
@@ -134,8 +133,7 @@ namespace LanvaTix.Data
 
                     string responseContent = await response.Content.ReadAsStringAsync();
 
-                    var result = JsonConvert.DeserializeObject<TResult>(responseContent);
-                    return result;
+                    return JsonConvert.DeserializeObject<TResult>(responseContent);
                 }
             }
         }
@@ -243,8 +241,7 @@ namespace LanvaTix.Data
             string requestURL = URL + endpoint;
             // GetFromJsonAsync throws on a non-success status and does not pass through RequestId,
             // so LastResponse is not updated here.
-            IList<T> results = await HttpClientPricer.GetFromJsonAsync<IList<T>>(requestURL);
-            return results;
+            return await HttpClientPricer.GetFromJsonAsync<IList<T>>(requestURL);
         }
         /// <summary>
         /// An empty projection still sends "?projection=" with no value.
@@ -254,8 +251,7 @@ namespace LanvaTix.Data
             string endpoint = typeof(T).Name.ToLower() + "s";
             endpoint += "/" + id + "?projection=" + projection;
             string requestURL = URL + endpoint;
-            var result = await HttpClientPricer.GetFromJsonAsync<T>(requestURL);
-            return result;
+            return await HttpClientPricer.GetFromJsonAsync<T>(requestURL);
         }
         /// <summary>
         /// An empty endPoint means the pluralized type name; a non-empty one replaces it entirely
@@ -269,8 +265,7 @@ namespace LanvaTix.Data
             }
             endPoint += "/" + id;
             string requestURL = URL + endPoint;
-            var result = await HttpClientPricer.GetFromJsonAsync<T>(requestURL);
-            return result;
+            return await HttpClientPricer.GetFromJsonAsync<T>(requestURL);
         }
         /// <summary>
         /// Sends a PATCH for both add and update. An empty id targets the collection URL and a
@@ -298,8 +293,7 @@ namespace LanvaTix.Data
             var response = await HttpClientPricer.PatchAsync(requestURL, postData);
             // Returns the server's requestId, or 0 if a 200/202 body has none; any other status
             // throws.
-            var result = await RequestId(response);
-            return result;
+            return await RequestId(response);
         }
 
         public async Task<int> OldAddUpdateObject<T>(T newObject, string id)
@@ -322,8 +316,7 @@ namespace LanvaTix.Data
             if (id.Length > 0)
             { requestURL += "/" + id; }
             var response = await HttpClientPricer.PatchAsync(requestURL, postData);
-            var result = await RequestId(response);
-            return result;
+            return await RequestId(response);
         }
         /// <summary>
         /// A null id throws ArgumentNullException and an empty id throws ArgumentException, so the
@@ -407,8 +400,7 @@ namespace LanvaTix.Data
         public async Task<string> LastResponeContentString()
         {
             if (LastResponse == null) { return "no response"; }
-            var data = await LastResponse.Content.ReadAsStringAsync();
-            return data;
+            return await LastResponse.Content.ReadAsStringAsync();
         }
         /// <summary>
         /// Stores the response in LastResponse before validating it, so a null response also clears
@@ -475,8 +467,7 @@ namespace LanvaTix.Data
             string endpoint = typeof(T).Name.ToLower() + "s";
             endpoint += "/" + id + "?projection=L";
             string requestURL = URL + endpoint;
-            var result = await HttpClientPricer?.GetStringAsync(requestURL);
-            return result;
+            return await HttpClientPricer?.GetStringAsync(requestURL);
         }
     }
 }
