@@ -821,6 +821,8 @@ namespace LanvaTix.Data
                 cachedEmployees = employees;
                 lastEmployeeUpdateTime = DateTime.Now;
             }
+            else if (cachedEmployees.Count == 0)
+                cachedEmployees = LocalEmployeeList(); // No network: the employees saved at the last download.
             return cachedEmployees;
         }
 

@@ -74,6 +74,17 @@ namespace LanvaTix.Tests
         }
 
         [Fact]
+        public void WithoutNetworkTheEmployeesSavedAtTheLastSignInAreOffered()
+        {
+            using var app = AppSession.SignedIn();
+            app.Restart();
+            app.Expect("(Sign In)");
+            app.Run("wifi off");
+            app.SignIn("101", "1234");
+            app.Expect("Signed in as Alice Manager");
+        }
+
+        [Fact]
         public void DefaultEmployeeSignsInWithoutAPassword()
         {
             using var app = new AppSession();
