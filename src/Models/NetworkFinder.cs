@@ -114,7 +114,8 @@ namespace LanvaTix.Models
 					nextStartAddress = nextEndAddress + 1;
 				}
 
-				foreach (var nextPinger in _pingers)
+				// A finished pinger removes itself from _pingers (RemovePinger), so a copy is walked.
+				foreach (var nextPinger in _pingers.ToArray())
 				{
 					// Pingers are awaited one after another, so ranges are searched sequentially,
 					// not in parallel.
