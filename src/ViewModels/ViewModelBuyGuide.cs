@@ -185,9 +185,8 @@ namespace LanvaTix.ViewModels
         }
 
         /// <summary>
-        /// Always returns null. The match is only reported through ModelStatus and placed in the
-        /// backing field of BuyGuideItemsLot, which raises no property change. When nothing
-        /// matches, that list holds a single null entry.
+        /// Always returns null. The match is reported through ModelStatus and shown alone in
+        /// BuyGuideItemsLot; when nothing matches, that list is empty.
         /// </summary>
         public Models.BuyGuideLine Find(string searchString)
         {
@@ -198,7 +197,7 @@ namespace LanvaTix.ViewModels
             {
                 var result = DataSource.GetBuyGuideLine(searchString);
                 ModelStatus = result != null ? "Found " + result.Description + " " : $"Item not found for {searchString}";
-                _buyGuideItemsLot = new List<Models.BuyGuideLine> { result };
+                BuyGuideItemsLot = result != null ? new List<Models.BuyGuideLine> { result } : new List<Models.BuyGuideLine>();
             }
             catch (Exception ex)
             {
