@@ -7,7 +7,6 @@ using Xamarin.Essentials;
 
 namespace LanvaTix.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FeedbackSettings : ContentPage
     {
 

@@ -2,7 +2,6 @@
 
 namespace LanvaTix.Views {
     [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\StartPageInventory.xaml")]
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class StartPageInventory : global::Xamarin.Forms.ContentPage {
     }
 }
