@@ -127,7 +127,7 @@ namespace LanvaTix
                     return gridLayout;
                 })
             };
-            // Session rows show the session's own fields (CreateSessionTemplate, PalmItemBrowse.3).
+            // Session rows show the session's own fields (CreateSessionTemplate, PalmItemBrowse.Templates.cs).
             sessionListView.ItemTemplate = CreateSessionTemplate();
             sessionListView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("LocalPalmSessions"));
             sessionListView.SetBinding(SelectableItemsView.SelectedItemProperty, new Binding("SelectedPalmSession", BindingMode.TwoWay));
@@ -215,7 +215,7 @@ namespace LanvaTix
                     return gridLayout;
                 }),
             };
-            // Item rows show the saved item's own fields (CreatePalmItemView, PalmItemBrowse.3).
+            // Item rows show the saved item's own fields (CreatePalmItemView, PalmItemBrowse.Templates.cs).
             PalmItemListView.ItemTemplate = new DataTemplate(CreatePalmItemView);
             PalmItemListView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("LocalPalmItems"));
             PalmItemListView.SetBinding(SelectableItemsView.SelectedItemProperty, new Binding("SelectedPalmItem", BindingMode.TwoWay));
